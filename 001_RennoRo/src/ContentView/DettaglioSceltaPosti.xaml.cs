@@ -1,5 +1,4 @@
 using RennoRo.Models;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using RennoRo.Base;
-using RennoRo.Model.Response;
 using RennoRo.ViewModels;
 using System;
 using Xamarin.Forms;

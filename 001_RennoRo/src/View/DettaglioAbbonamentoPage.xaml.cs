@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RennoRo.Base;
-using RennoRo.Helpers;
 using Plugin.Connectivity;
 using RennoRo.Models;
 using Newtonsoft.Json;

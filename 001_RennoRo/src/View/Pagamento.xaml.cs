@@ -2,8 +2,6 @@
 
 using Acr.UserDialogs;
 using RennoRo.Base;
-using RennoRo.Db;
-using RennoRo.Extension;
 using RennoRo.Models;
 using RennoRo.Services;
 using RennoRo.ViewModel;

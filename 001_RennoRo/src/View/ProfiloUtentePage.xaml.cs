@@ -9,11 +9,7 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
 using RennoRo.ViewModels;
-using static RennoRo.LOLManager;
 using System.Net.Http.Headers;
-using static RennoRo.Util.VariabiliGlobali.Enumeratori;
-using RennoRo.Model;
-using static RennoRo.Model.GestioneComando;
 using RennoRo.Base;
 using Xamarin.Essentials;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Acr.UserDialogs;
 using RennoRo.Base;
-using RennoRo.Model.LocalDB;
 using RennoRo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using RennoRo.Base;
-using RennoRo.Service;
-using RennoRo.Model;
 using RennoRo.Utility;
 using RennoRo.ViewModel;
 using Xamarin.Forms;

@@ -1,14 +1,9 @@
 using Acr.UserDialogs;
-using RennoRo.Task;
 using Plugin.Connectivity;
-using RennoRoEngine = RennoRo.Engine.Engine;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RennoRo.Base;
 using Xamarin.Forms.DataGrid;
-using RennoRo.Service;
-using RennoRo.RennoRoService_RT;
-using static RennoRo.Service.ServiceManager;
 
 namespace RennoRo.View
 {

@@ -7,7 +7,6 @@ using RennoRo.Data;
 using RennoRo.Models;
 using RennoRo.Services;
 using RennoRo.Utility;
-using RennoRo.Views;
 using RennoRo.Base;
 using System.Threading.Tasks;
 using Acr.UserDialogs;

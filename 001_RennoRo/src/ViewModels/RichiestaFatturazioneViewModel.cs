@@ -1,4 +1,3 @@
-using Base;
 using RennoRo.Base;
 using RennoRo.Models;
 using RennoRo.Validator;
