@@ -16,7 +16,7 @@ namespace RennoRo.Validator
         /// TryParseExact then rejects impossible dates such as 31/02 or day 00.
         /// </summary>
         const string DataRegex = @"(((0|1)[0-9]|2[0-9]|3[0-1])\/(0[1-9]|1[0-2])\/((19|20)\d\d))$";
-        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(EmailValidatorBehavior), default(bool));
+        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(DateTimeNullableValidatorBehavior), default(bool));
 
         public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
 

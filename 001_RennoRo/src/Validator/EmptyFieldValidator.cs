@@ -9,7 +9,7 @@ namespace RennoRo.Validator
     /// </summary>
     public class EmptyFieldValidator : Behavior<Entry>
     {
-        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(EmailValidatorBehavior), default(bool));
+        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(EmptyFieldValidator), default(bool));
 
         public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
 

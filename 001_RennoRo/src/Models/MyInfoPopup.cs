@@ -1,0 +1,7 @@
+namespace RennoRo.Models
+{
+    public class MyInfoPopup
+    {
+        public string Testo { get; set; }
+    }
+}
