@@ -193,6 +193,98 @@ namespace RennoRo.Services
             return Chiama<List<MyNews>>(new { idNews });
         }
 
+        public Task<List<string>> CheckMaxDataRitornoAsync(DatiRicerca datiRicerca)
+        {
+            return Chiama<List<string>>(new { datiRicerca });
+        }
+
+        public Task<MyDatiCorse> RecuperaListaCorseAsync(DatiRicerca datiRicerca, MyCorsa corsaAndata)
+        {
+            return Chiama<MyDatiCorse>(new { datiRicerca, corsaAndata });
+        }
+
+        public Task<List<MyDatiAbbonamento>> GetAbbonamentiUtenteAsync(int idPrenotato)
+        {
+            return Chiama<List<MyDatiAbbonamento>>(new { idPrenotato });
+        }
+
+        /// <summary>
+        /// Adds the carnet chosen in VariabiliGlobali.CarnetViaggiViewModelGlobal to the cart and
+        /// answers the whole cart.
+        /// </summary>
+        public Task<ObservableCollection<MyDatiCarrello>> AddCarrelloCarnetAsync()
+        {
+            var carnet = VariabiliGlobali.CarnetViaggiViewModelGlobal;
+            return Chiama<ObservableCollection<MyDatiCarrello>>(new
+            {
+                idTitolo = carnet.Titolo.Id,
+                idNodoPartenza = carnet.NodoPartenza.Id,
+                idNodoArrivo = carnet.NodoArrivo.Id,
+                idLinea = carnet.NodoLinea.Id,
+                dataInizioValidita = carnet.DataInizioValidita,
+                carrello = VariabiliGlobali.CarrelloViewModelGlobal.ListaDatiCarrello
+            });
+        }
+
+        public Task<MyPrenotato> LoginAsync(string email, string password)
+        {
+            return Chiama<MyPrenotato>(new { email, password });
+        }
+
+        public Task<EsitoRegistrazione> RegistrazioneAsync(MyPrenotato prenotato)
+        {
+            return Chiama<EsitoRegistrazione>(new { prenotato });
+        }
+
+        public Task<string> ForgotPasswordAsync(string email)
+        {
+            return Chiama<string>(new { email });
+        }
+
+        public Task<string> ModificaProfiloAsync(MyPrenotato prenotato)
+        {
+            return Chiama<string>(new { prenotato });
+        }
+
+        public Task<string> CancellaProfiloAsync(int idPrenotato)
+        {
+            return Chiama<string>(new { idPrenotato });
+        }
+
+        public Task<List<MyPrenotazione>> GetStoricoPrenotazioniAsync(int idPrenotato, DateTime dataDa, DateTime dataA, int idPromozione, int ordinamento)
+        {
+            return Chiama<List<MyPrenotazione>>(new { idPrenotato, dataDa, dataA, idPromozione, ordinamento });
+        }
+
+        public Task<MyInfoAzienda> GetInfoAziendaAsync()
+        {
+            return Chiama<MyInfoAzienda>(null);
+        }
+
+        public Task<List<MyBiglietteria>> GetBiglietterieAsync()
+        {
+            return Chiama<List<MyBiglietteria>>(null);
+        }
+
+        public Task<DatiAcquistoRinnovoAbbonamenti> CaricaDatiAcquistoRinnovoAbbonamentiAsync(DatiAcquistoRinnovoAbbonamenti dati, int idPrenotato,
+            bool caricaAbbonati, bool caricaNodiPartenza)
+        {
+            return Chiama<DatiAcquistoRinnovoAbbonamenti>(new { dati, idPrenotato, caricaAbbonati, caricaNodiPartenza });
+        }
+
+        /// <summary>
+        /// Answers the last day of validity, as dd/MM/yyyy.
+        /// </summary>
+        public Task<string> CalcolaFineValiditaAbbonamentoAsync(int idTitolo, string dataInizioValidita)
+        {
+            return Chiama<string>(new { idTitolo, dataInizioValidita });
+        }
+
+        public Task<ObservableCollection<MyDatiCarrello>> AddCarrelloAbbonamentoAsync(DatiAcquistoRinnovoAbbonamenti dati, ObservableCollection<MyDatiCarrello> carrello)
+        {
+            return Chiama<ObservableCollection<MyDatiCarrello>>(new { dati, carrello });
+        }
+
         public void Dispose()
         {
             client.Dispose();
