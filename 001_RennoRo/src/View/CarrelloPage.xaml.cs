@@ -214,7 +214,7 @@ namespace RennoRo.View
 							string importoResiduoByCartnet = datiItemValue[1];
 							string tipoSectionCarnet = datiItemValue[2];
 
-							await VariabiliGlobali.CarrelloViewModelGlobal.ApplicaCarnet(codiceCarnet, tipoSectionCarnet);
+							await VariabiliGlobali.CarrelloViewModelGlobal.ApplicaCarnet(codiceCarnet, VariabiliGlobali.CarrelloViewModelGlobal.ListaDatiCarrello.IndexOf((sender as Button).BindingContext as MyDatiCarrello).ToString());
 						
 						}
 					}

@@ -91,14 +91,14 @@ namespace RennoRo.View
                 entryRipetiPsw.PlaceholderColor = Color.Red;
                 return false;
             }
-            if (string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Telefono) && string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Cellulare))
+            if (string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Telefono) && string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Cell))
             {
                 Acr.UserDialogs.UserDialogs.Instance.Toast(new Acr.UserDialogs.ToastConfig("Almeno uno dei campi tra 'Telefono' o 'Cellulare' è obbligatorio."));
                 entryTelefono.PlaceholderColor = Color.Red;
                 entryCellulare.PlaceholderColor = Color.Red;
                 return false;
             }
-            if (string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.PrefissoCell) && !string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Cellulare))
+            if (string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.PrefissoCell) && !string.IsNullOrWhiteSpace(ViewModel.MyPrenotato.Cell))
             {
                 Acr.UserDialogs.UserDialogs.Instance.Toast(new Acr.UserDialogs.ToastConfig("Inserisci anche il prefisso internazionale."));
                 entryPrefissoCellulare.PlaceholderColor = Color.Red;

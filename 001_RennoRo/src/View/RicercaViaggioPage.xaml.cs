@@ -66,9 +66,9 @@ namespace RennoRo.View
             // Aggiungo un tap gesture recognizer per cliccare sull'icona di inversione partenza/destinazione
             this.StackInvertiPartenzaDestinazione.GestureRecognizers.Add(
                 new TapGestureRecognizer {
-                    Tapped = (s, e) => {
+                    Command = new Command(() => {
                         this.InvertiPartenzaDestinazione();
-                    }
+                    })
                 });
             this.entryNodoPartenza.Focused += async (s, e) => {
                 // The entries are used only as tap targets that open other pages. Dropping focus

@@ -104,7 +104,7 @@ namespace RennoRo.View
                     newPage = new MyNavigationPage(new RicercaBiglietteriaPage());
                     break;
                 case PageType.RiepilogoViaggi:
-                    newPage = new MyNavigationPage(new RiepilogoViaggiPage());
+                    newPage = new MyNavigationPage(new RiepilogoViaggiPage(null));
                     break;
                 case PageType.AreaUtente:
                     newPage = new MyNavigationPage(new AreaUtentePage());
