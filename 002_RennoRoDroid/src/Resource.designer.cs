@@ -13,6 +13,16 @@ namespace RennoRo.Droid {
         static Resource() {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();
         }
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
     }
 }
 #pragma warning restore 1591

@@ -210,7 +210,11 @@ namespace RennoRo.Utility
                 listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = "\ue801" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = "\ue802" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = "\ue803" });
-                // Promozioni, News and Orari appear only when their flags in ConfigurazioneApp are
+                if (VariabiliGlobali.ConfigurazioneApp.IsVisibleAcquistoUrbano)
+                {
+                    listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Biglietti urbani", PageType = PageType.AcquistoUrbano, Icon = "\ue805" });
+                }
+                // Biglietti urbani, Promozioni, News and Orari appear only when their flags in ConfigurazioneApp are
                 // set.
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisiblePromozioni)
                 {
@@ -232,13 +236,17 @@ namespace RennoRo.Utility
                 listaVoci.Add(new HomeMenuItem { Ordine = 2, Title = "Home", PageType = PageType.Benvenuto, Icon = "\ue800" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = "\ue801" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = "\ue802" });
-                // Carnet Viaggi, Promozioni, Biglietterie, Orari and News depend on their flags.
+                // Carnet Viaggi, Biglietti urbani, Promozioni, Biglietterie, Orari and News depend on their flags.
                 // Segnalazioni and Contatti are always added.
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleCarnetViaggi)
                 {
                     listaVoci.Add(new HomeMenuItem { Ordine = 5, Title = "Carnet Viaggi", PageType = PageType.CarnetViaggi, Icon = "\uf145" });
                 }
                 listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = "\ue803" });
+                if (VariabiliGlobali.ConfigurazioneApp.IsVisibleAcquistoUrbano)
+                {
+                    listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Biglietti urbani", PageType = PageType.AcquistoUrbano, Icon = "\ue805" });
+                }
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisiblePromozioni)
                 {
                     listaVoci.Add(new HomeMenuItem { Ordine = 7, Title = "Promozioni", PageType = PageType.Promozioni, Icon = "\uf295" });
