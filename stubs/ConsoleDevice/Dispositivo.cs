@@ -92,6 +92,10 @@ namespace ConsoleDevice
                 {
                     azione();
                     AbilitaPagine();
+                    if (!timer)
+                    {
+                        AggiornaCicloDiVita();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -168,7 +172,8 @@ namespace ConsoleDevice
                 var app = creaApp();
                 AbilitaPagine();
                 app.SendStart();
-                app.MainPage?.SendAppearing();
+                catenaMostrata = new List<Page>();
+                AggiornaCicloDiVita();
             });
             AttendiInattivita();
             return Mostra();
@@ -241,6 +246,36 @@ namespace ConsoleDevice
                     return navigazione.CurrentPage == null ? navigazione : Interna(navigazione.CurrentPage);
                 default:
                     return pagina;
+            }
+        }
+
+        List<Page> catenaMostrata = new List<Page>();
+
+        /// <summary>
+        /// The pages from the main page to the one shown (popups aside, which keep the page under
+        /// them shown): those that left it disappear, those that joined it appear, as on a phone.
+        /// </summary>
+        void AggiornaCicloDiVita()
+        {
+            var catena = new List<Page>();
+            var principale = Application.Current?.MainPage;
+            for (Page p = principale?.Navigation.ModalStack.LastOrDefault() ?? principale; p != null; )
+            {
+                catena.Add(p);
+                p = p is FlyoutPage flyout ? flyout.Detail : p is NavigationPage navigazione ? navigazione.CurrentPage : null;
+            }
+            if (catena.SequenceEqual(catenaMostrata))
+            {
+                return;
+            }
+            foreach (var uscita in Enumerable.Reverse(catenaMostrata).Where(p => !catena.Contains(p)).ToList())
+            {
+                uscita.SendDisappearing();
+            }
+            catenaMostrata = catena;
+            foreach (var entrata in catena)
+            {
+                entrata.SendAppearing();
             }
         }
 
