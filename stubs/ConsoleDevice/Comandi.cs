@@ -141,6 +141,9 @@ namespace ConsoleDevice
             return null;
         }
 
+        /// <summary>
+        /// "row n" taps row n of the first list shown; "row n text" taps what shows text in that row.
+        /// </summary>
         string Riga(string resto)
         {
             var parti = resto.Split(new[] { ' ' }, 2);
@@ -148,8 +151,17 @@ namespace ConsoleDevice
             {
                 return "row vuole un numero";
             }
-            var liste = voci.Where(v => v.Elemento is ListView || v.Elemento is Xamarin.Forms.DataGrid.DataGrid).Select(v => v.Elemento).Distinct().ToList();
-            var lista = parti.Length > 1 ? liste.FirstOrDefault(l => Contiene(Nome(l), parti[1])) : liste.FirstOrDefault();
+            if (parti.Length > 1)
+            {
+                var interna = voci.Where(v => v.Riga == numero && v.Tocco != null && Contiene(v.Testo, parti[1])).OrderBy(v => v.Testo.Length).FirstOrDefault();
+                if (interna == null)
+                {
+                    return "niente da toccare con \"" + parti[1] + "\" nella riga " + numero;
+                }
+                interna.Tocco();
+                return null;
+            }
+            var lista = voci.Select(v => v.Elemento).FirstOrDefault(e => e is ListView || e is Xamarin.Forms.DataGrid.DataGrid);
             var righe = voci.Where(v => v.Elemento == lista && v.Tocco != null).ToList();
             if (lista == null || numero < 1 || numero > righe.Count)
             {

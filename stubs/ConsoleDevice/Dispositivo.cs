@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
@@ -48,6 +49,8 @@ namespace ConsoleDevice
         Dispositivo(TextWriter schermo)
         {
             uscita = schermo;
+            // The phone is set to Italian.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("it-IT");
             threadPrincipale = new Thread(CicloPrincipale) { IsBackground = true, Name = "main" };
             threadPrincipale.Start();
 

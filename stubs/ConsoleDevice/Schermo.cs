@@ -27,7 +27,10 @@ namespace ConsoleDevice
             public string Testo;
             public Action Tocco;
             public Element Elemento;
+            public int Riga;
         }
+
+        int rigaCorrente;
 
         List<Voce> voci = new List<Voce>();
         readonly Dictionary<WebView, string> indirizziCaricati = new Dictionary<WebView, string>();
@@ -83,13 +86,18 @@ namespace ConsoleDevice
 
         void Riga(StringBuilder sb, int livello, string testo, Element elemento, Action tocco)
         {
-            // Font icons (private-use characters) have no text to show.
-            testo = Regex.Replace(testo ?? "", "[\uE000-\uF8FF]", "");
+            // Font icons (private-use characters) have no text to show: a tappable one shows its code.
+            string senzaIcone = Regex.Replace(testo ?? "", "[\uE000-\uF8FF]", "");
+            if (string.IsNullOrWhiteSpace(senzaIcone) && tocco != null && !string.IsNullOrEmpty(testo))
+            {
+                senzaIcone = "[icona " + ((int)testo.Trim()[0]).ToString("x4") + "]";
+            }
+            testo = senzaIcone;
             if (string.IsNullOrWhiteSpace(testo))
             {
                 return;
             }
-            voci.Add(new Voce { Testo = testo, Tocco = tocco, Elemento = elemento });
+            voci.Add(new Voce { Testo = testo, Tocco = tocco, Elemento = elemento, Riga = rigaCorrente });
             sb.Append(' ', livello * 2).AppendLine(testo);
         }
 
@@ -120,10 +128,24 @@ namespace ConsoleDevice
             {
                 return;
             }
+            // A tappable group (a tile, a seat) is one item: its texts and images, and its colour.
+            if ((elemento is Layout || elemento is Xamarin.Forms.ContentView) && !(elemento is RadioButton)
+                && ((View)elemento).GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                var testi = Discendenti(elemento).Select(d => d is Label l ? l.Text : d is Image i ? (i.Source as FileImageSource)?.File?.Split('.')[0] : null)
+                    .Where(t => !string.IsNullOrWhiteSpace(t))
+                    .Select(t => Regex.IsMatch(t, "^[\uE000-\uF8FF]+$") ? "icona " + ((int)t[0]).ToString("x4") : t).ToList();
+                string colore = NomeColore(Discendenti(elemento).OfType<VisualElement>().Take(2).Select(v => v.BackgroundColor).FirstOrDefault(c => c != Color.Default));
+                Riga(sb, livello, "[" + string.Join(" ", testi) + (colore != null ? " " + colore : "") + "]", elemento, ToccoDi(elemento));
+                return;
+            }
             switch (elemento)
             {
                 case Label label:
                     Riga(sb, livello, label.Text ?? label.FormattedText?.ToString(), label, ToccoDi(label));
+                    return;
+                case RadioButton radio:
+                    Riga(sb, livello, (radio.IsChecked ? "(o) " : "( ) ") + radio.Content, radio, () => radio.IsChecked = true);
                     return;
                 case Button button:
                     Riga(sb, livello, "[" + (button.Text ?? Nome(button)) + "]", button, () => ((IButtonController)button).SendClicked());
@@ -196,6 +218,29 @@ namespace ConsoleDevice
                         Visita(contenuto.Content, sb, livello);
                     }
                     return;
+                case Grid griglia:
+                    // A row of simple cells (a calendar week, a row of seats) shows on one line.
+                    foreach (var riga in griglia.Children.Where(c => c.IsVisible).GroupBy(Grid.GetRow).OrderBy(g => g.Key))
+                    {
+                        var parti = new List<string>();
+                        bool semplice = true;
+                        foreach (var cella in riga.OrderBy(Grid.GetColumn))
+                        {
+                            var interno = new StringBuilder();
+                            Visita(cella, interno, 0);
+                            var righe = interno.ToString().Split('\n').Select(r => r.TrimEnd()).Where(r => r.Trim().Length > 0).ToList();
+                            semplice &= righe.Count <= 1;
+                            parti.AddRange(righe);
+                        }
+                        foreach (var testo in semplice ? new[] { string.Join("  ", parti.Select(x => x.Trim())) } : parti.ToArray())
+                        {
+                            if (testo.Trim().Length > 0)
+                            {
+                                sb.Append(' ', livello * 2).AppendLine(testo.Trim());
+                            }
+                        }
+                    }
+                    return;
                 case Layout layout:
                     foreach (var figlio in layout.Children.OfType<Element>())
                     {
@@ -204,6 +249,16 @@ namespace ConsoleDevice
                     return;
             }
         }
+
+        static readonly Dictionary<Color, string> nomiColori = new Dictionary<Color, string>
+        {
+            [Color.ForestGreen] = "verde",
+            [Color.LightGray] = "grigio",
+            [Color.Orange] = "arancio",
+            [Color.Red] = "rosso",
+        };
+
+        static string NomeColore(Color colore) => nomiColori.TryGetValue(colore, out var nome) ? nome : null;
 
         string Campo(Element elemento, string testo, string segnaposto) =>
             (Nome(elemento) != "" ? Nome(elemento) : segnaposto) + ": \"" + testo + "\"" + (string.IsNullOrEmpty(segnaposto) ? "" : " (" + segnaposto + ")");
@@ -260,7 +315,9 @@ namespace ConsoleDevice
                         break;
                     case ViewCell vista when vista.View != null:
                         var sottoRighe = new StringBuilder();
+                        rigaCorrente = i + 1;
                         Visita(vista.View, sottoRighe, 0);
+                        rigaCorrente = 0;
                         interno.Append(string.Join(" | ", sottoRighe.ToString().Split('\n').Select(r => r.Trim()).Where(r => r.Length > 0)));
                         break;
                 }

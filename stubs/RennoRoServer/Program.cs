@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -27,7 +28,10 @@ namespace RennoRoServer
         {
             var dati = DatiServer.Carica(fileDati ?? Path.Combine(AppContext.BaseDirectory, "Dati.json"));
             var servizi = new Servizi(dati);
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Services.AddSingleton(servizi);
+            var app = builder.Build();
+            Pagine.Mappa(app, servizi, dati);
 
             app.MapPost("/{azienda}/Api/{metodo}", async (HttpContext ctx, string azienda, string metodo) =>
             {
@@ -40,7 +44,7 @@ namespace RennoRoServer
                     return Results.Text("Credenziali del servizio non valide.", statusCode: 401);
                 }
                 MethodInfo metodoServizio = typeof(Servizi).GetMethod(metodo, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-                if (metodoServizio == null)
+                if (metodoServizio == null || metodoServizio.IsSpecialName)
                 {
                     return Results.Text("Il servizio " + metodo + " non è disponibile.", statusCode: 404);
                 }
@@ -49,7 +53,7 @@ namespace RennoRoServer
                 try
                 {
                     object[] argomenti = metodoServizio.GetParameters()
-                        .Select(p => parametri.GetValue(p.Name, StringComparison.OrdinalIgnoreCase)?.ToObject(p.ParameterType)
+                        .Select(p => parametri.GetValue(p.Name, StringComparison.OrdinalIgnoreCase)?.ToObject(p.ParameterType, Json)
                                      ?? (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null))
                         .ToArray();
                     object risultato;
@@ -58,7 +62,7 @@ namespace RennoRoServer
                         servizi.IndirizzoBase = ctx.Request.Scheme + "://" + ctx.Request.Host + "/" + dati.Azienda;
                         risultato = metodoServizio.Invoke(servizi, argomenti);
                     }
-                    return Results.Content(JsonConvert.SerializeObject(risultato), "application/json", Encoding.UTF8);
+                    return Results.Content(JsonConvert.SerializeObject(risultato, Impostazioni), "application/json", Encoding.UTF8);
                 }
                 catch (TargetInvocationException ex) when (ex.InnerException is ErroreServizio)
                 {
@@ -76,6 +80,19 @@ namespace RennoRoServer
 
             return app;
         }
+
+        /// <summary>
+        /// The app's models compute some properties from the phone's state: one that can't be read
+        /// or written here is left out.
+        /// </summary>
+        internal static readonly JsonSerializerSettings Impostazioni = new JsonSerializerSettings
+        {
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Error = (s, e) => e.ErrorContext.Handled = true,
+        };
+
+        static readonly JsonSerializer Json = JsonSerializer.Create(Impostazioni);
 
         static bool CredenzialiValide(HttpRequest richiesta, DatiServer dati)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the operator's booking server: the services the app calls, one public method each,
 // named and with parameters as in the app's ServiziBase; a refusal is an ErroreServizio.
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using RennoRo.Models;
 
@@ -9,11 +10,18 @@ namespace RennoRoServer
     public partial class Servizi
     {
         readonly DatiServer dati;
+        readonly StatoServer stato;
+        readonly List<Cliente> clienti;
 
         public Servizi(DatiServer dati)
         {
             this.dati = dati;
+            stato = new StatoServer(dati);
+            clienti = dati.Clienti;
         }
+
+        /// <summary>What the server keeps in memory; a test marks orders paid through it.</summary>
+        public StatoServer Stato => stato;
 
         /// <summary>
         /// "scheme://host/azienda" of the request being answered: the server's own pages start
@@ -30,6 +38,7 @@ namespace RennoRoServer
         {
             Config config = JsonConvert.DeserializeObject<Config>(JsonConvert.SerializeObject(dati.Config));
             config.UrlPaginaPromozioni = Assoluto(config.UrlPaginaPromozioni);
+            config.PathOrari = Assoluto(config.PathOrari);
             config.LinkCondizioniGenerali = Assoluto(config.LinkCondizioniGenerali);
             config.LinkInformativaPrivacy = Assoluto(config.LinkInformativaPrivacy);
             config.LinkInformativaNewsletter = Assoluto(config.LinkInformativaNewsletter);

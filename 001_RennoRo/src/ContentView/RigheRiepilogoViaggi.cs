@@ -28,7 +28,7 @@ namespace RennoRo.ContentView
 
     public class DatiViaggio : RigheRiepilogoViaggi
     {
-        public DatiViaggio() : base("OraELuogoPartenzaFormattata", "{0}", "OraELuogoArrivoFormattata", "{0}", "OraArrivoR", "Ritorno: arrivo {0}") { }
+        public DatiViaggio() : base("OraELuogoPartenzaFormattata", "{0}", "OraELuogoArrivoFormattata", "{0}") { }
     }
 
     public class IntestazioneAbbonamenti : RigheRiepilogoViaggi

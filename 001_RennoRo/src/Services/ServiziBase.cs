@@ -21,6 +21,17 @@ namespace RennoRo.Services
     {
         private readonly HttpClient client;
 
+        /// <summary>
+        /// Linked bookings refer to each other, and a computed property that can't be read is left
+        /// out of the request; lists in an answer replace those a new model starts with.
+        /// </summary>
+        private static readonly JsonSerializerSettings impostazioni = new JsonSerializerSettings
+        {
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Error = (s, e) => e.ErrorContext.Handled = true,
+        };
+
         public ServiziBase(string user, string pwd)
         {
             client = new HttpClient();
@@ -31,7 +42,7 @@ namespace RennoRo.Services
         private async Task<T> Chiama<T>(object parametri, [CallerMemberName] string metodo = null)
         {
             string url = string.Format(VariabiliGlobali.RestUrl, VariabiliGlobali.azienda + "/Api", metodo);
-            var contenuto = new StringContent(JsonConvert.SerializeObject(parametri ?? new { }), Encoding.UTF8, "application/json");
+            var contenuto = new StringContent(JsonConvert.SerializeObject(parametri ?? new { }, impostazioni), Encoding.UTF8, "application/json");
             using (HttpResponseMessage risposta = await client.PostAsync(url, contenuto))
             {
                 string testo = await risposta.Content.ReadAsStringAsync();
@@ -39,9 +50,14 @@ namespace RennoRo.Services
                 {
                     throw new Exception(string.IsNullOrWhiteSpace(testo) ? "Il servizio non è raggiungibile (" + (int)risposta.StatusCode + ")." : testo);
                 }
-                return JsonConvert.DeserializeObject<T>(testo);
+                return JsonConvert.DeserializeObject<T>(testo, impostazioni);
             }
         }
+
+        /// <summary>
+        /// The logged-in customer, whose promotions and carnets the cart can use; 0 when nobody is.
+        /// </summary>
+        private static int IdPrenotato => VariabiliGlobali.IsLogged ? VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato.Id : 0;
 
         /// <summary>
         /// Stores the operator's configuration in VariabiliGlobali.ConfigurazioneApp.
@@ -87,7 +103,7 @@ namespace RennoRo.Services
         public Task<ObservableCollection<MyDatiCarrello>> AddCarrello(DatiRicerca datiRicerca, ObservableCollection<MyDatiCarrello> carrello, List<MyCorsa> corse,
             string keyCarrelloPrenotazioniStessaData, string piattaforma, string versionApp)
         {
-            return Chiama<ObservableCollection<MyDatiCarrello>>(new { datiRicerca, carrello, corse, keyCarrelloPrenotazioniStessaData, piattaforma, versionApp });
+            return Chiama<ObservableCollection<MyDatiCarrello>>(new { datiRicerca, carrello, corse, keyCarrelloPrenotazioniStessaData, piattaforma, versionApp, idPrenotato = IdPrenotato });
         }
 
         public Task<ObservableCollection<MyDatiCarrello>> RemoveFromCarrello(int index, ObservableCollection<MyDatiCarrello> carrello)
@@ -97,12 +113,12 @@ namespace RennoRo.Services
 
         public Task<ObservableCollection<MyDatiCarrello>> RielaboraCarrello(ObservableCollection<MyDatiCarrello> carrello)
         {
-            return Chiama<ObservableCollection<MyDatiCarrello>>(new { carrello });
+            return Chiama<ObservableCollection<MyDatiCarrello>>(new { carrello, idPrenotato = IdPrenotato });
         }
 
         public Task<ObservableCollection<MyDatiCarrello>> ApplicaCarnet(string codCarnet, string indexCarrello, ObservableCollection<MyDatiCarrello> carrello)
         {
-            return Chiama<ObservableCollection<MyDatiCarrello>>(new { codCarnet, indexCarrello, carrello });
+            return Chiama<ObservableCollection<MyDatiCarrello>>(new { codCarnet, indexCarrello, carrello, idPrenotato = IdPrenotato });
         }
 
         /// <summary>

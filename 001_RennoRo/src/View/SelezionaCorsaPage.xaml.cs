@@ -162,8 +162,9 @@ namespace RennoRo.View
                 catch (Exception ex)
                 {
                     await DisplayAlert("Attenzione!", ex.Message, "OK");
-                    // The page closes when the max-date check fails.
+                    // The page closes when the max-date check fails, and no runs are loaded.
                     await Navigation.PopAsync();
+                    return;
                 }
 
                 // An outbound date after the return date moves the return to the first bookable
@@ -579,7 +580,7 @@ namespace RennoRo.View
         /// </summary>
         private async void OnVediDettaglioCorsa(object sender, EventArgs args)
         {
-            Button laSenderCast = sender as Button;
+            BindableObject laSenderCast = sender as BindableObject;
             var corsaBindata = laSenderCast.BindingContext as MyCorsa;
             MyCorsaCoincidenza myCorsaCoincidenza = null;
 
