@@ -15,6 +15,9 @@ namespace RennoRo.Tests
     {
         static WebApplication server;
 
+        /// <summary>The server's state: a test marks orders paid through it.</summary>
+        public static StatoServer Stato => server.Services.GetService(typeof(Servizi)) is Servizi servizi ? servizi.Stato : null;
+
         public static async Task Avvia()
         {
             if (server == null)
