@@ -55,7 +55,9 @@ namespace ConsoleDevice
 
         string Tocca(string testo)
         {
-            var voce = voci.Where(v => v.Tocco != null && Contiene(v.Testo, testo)).OrderBy(v => v.Testo.Length).FirstOrDefault();
+            // The shortest text that holds it; a row loses to what is inside it.
+            var voce = voci.Where(v => v.Tocco != null && Contiene(v.Testo, testo)).OrderBy(v => v.Testo.Length)
+                .ThenBy(v => v.Elemento is ListView || v.Elemento is Xamarin.Forms.DataGrid.DataGrid ? 1 : 0).FirstOrDefault();
             if (voce == null)
             {
                 return "niente da toccare con \"" + testo + "\"";
@@ -71,8 +73,8 @@ namespace ConsoleDevice
         {
             var campi = voci.Select(v => v.Elemento).OfType<T>().Distinct().ToList();
             return campi.FirstOrDefault(c => string.Equals(Nome(c), nome, StringComparison.OrdinalIgnoreCase))
-                ?? campi.FirstOrDefault(c => Contiene(Nome(c), nome) || Contiene(Segnaposto(c), nome) || (c is Switch s && Contiene(NomeInterruttore(s), nome))
-                    || (c is Picker p && Contiene(p.Title, nome)));
+                ?? campi.FirstOrDefault(c => Contiene(Segnaposto(c), nome) || (c is Picker p && Contiene(p.Title, nome)))
+                ?? campi.FirstOrDefault(c => Contiene(Nome(c), nome) || (c is Switch s && Contiene(NomeInterruttore(s), nome)));
         }
 
         static string Segnaposto(Element elemento) => (elemento as Entry)?.Placeholder ?? (elemento as Editor)?.Placeholder ?? (elemento as SearchBar)?.Placeholder;
