@@ -10,6 +10,7 @@ using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
@@ -49,6 +50,7 @@ namespace ConsoleDevice
         Dispositivo(TextWriter schermo)
         {
             uscita = schermo;
+            Console.SetOut(new ScritturaSchermo(this));
             // The phone is set to Italian.
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("it-IT");
             threadPrincipale = new Thread(CicloPrincipale) { IsBackground = true, Name = "main" };
@@ -68,12 +70,45 @@ namespace ConsoleDevice
 
         internal bool SuThreadPrincipale => Thread.CurrentThread == threadPrincipale;
 
+        /// <summary>The lines printed since the last command began (toasts, dialogs, browser).</summary>
+        readonly StringBuilder registro = new StringBuilder();
+
         internal void Scrivi(string riga)
         {
             lock (uscita)
             {
+                registro.AppendLine(riga);
                 uscita.WriteLine(riga);
                 uscita.Flush();
+            }
+        }
+
+        /// <summary>
+        /// What the app's libraries print (toasts, loading dialogs, the browser) goes to the screen.
+        /// </summary>
+        class ScritturaSchermo : TextWriter
+        {
+            readonly Dispositivo dispositivo;
+            readonly StringBuilder riga = new StringBuilder();
+
+            public ScritturaSchermo(Dispositivo dispositivo)
+            {
+                this.dispositivo = dispositivo;
+            }
+
+            public override Encoding Encoding => Encoding.UTF8;
+
+            public override void Write(char carattere)
+            {
+                if (carattere == '\n')
+                {
+                    dispositivo.Scrivi(riga.ToString().TrimEnd('\r'));
+                    riga.Clear();
+                }
+                else
+                {
+                    riga.Append(carattere);
+                }
             }
         }
 
@@ -172,6 +207,7 @@ namespace ConsoleDevice
         {
             Esegui(() =>
             {
+                avvisiInAttesa.Clear();
                 var app = creaApp();
                 AbilitaPagine();
                 app.SendStart();
@@ -209,6 +245,10 @@ namespace ConsoleDevice
         public string Comando(string riga)
         {
             Scrivi("> " + riga);
+            lock (uscita)
+            {
+                registro.Clear();
+            }
             string esito = null;
             Esegui(() => esito = EseguiComando(riga));
             if (esito != null)
@@ -216,7 +256,12 @@ namespace ConsoleDevice
                 Scrivi("[!] " + esito);
             }
             AttendiInattivita();
-            return Mostra();
+            string stampato;
+            lock (uscita)
+            {
+                stampato = registro.ToString();
+            }
+            return stampato + Mostra();
         }
 
         /// <summary>

@@ -148,7 +148,7 @@ namespace ConsoleDevice
                     Riga(sb, livello, (radio.IsChecked ? "(o) " : "( ) ") + radio.Content, radio, () => radio.IsChecked = true);
                     return;
                 case Button button:
-                    Riga(sb, livello, "[" + (button.Text ?? Nome(button)) + "]", button, () => ((IButtonController)button).SendClicked());
+                    Riga(sb, livello, "[" + (string.IsNullOrEmpty(button.Text) ? Nome(button) : button.Text) + "]", button, () => ((IButtonController)button).SendClicked());
                     return;
                 case SearchBar ricerca:
                     Riga(sb, livello, Campo(ricerca, ricerca.Text, ricerca.Placeholder), ricerca, null);

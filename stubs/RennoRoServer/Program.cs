@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -30,6 +31,7 @@ namespace RennoRoServer
             var servizi = new Servizi(dati);
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.AddSingleton(servizi);
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             Pagine.Mappa(app, servizi, dati);
 
