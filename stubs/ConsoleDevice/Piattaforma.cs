@@ -34,9 +34,18 @@ namespace ConsoleDevice
             Timer timer = null;
             timer = new Timer(_ => dispositivo.Accoda(() =>
             {
-                if (!callback())
+                bool ancora = false;
+                try
                 {
-                    timer.Dispose();
+                    ancora = callback();
+                }
+                finally
+                {
+                    // A callback that fails stops its timer, as the app would stop.
+                    if (!ancora)
+                    {
+                        timer.Dispose();
+                    }
                 }
             }, true), null, interval, interval);
         }

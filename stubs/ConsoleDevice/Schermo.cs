@@ -35,6 +35,7 @@ namespace ConsoleDevice
         List<Voce> voci = new List<Voce>();
         readonly Dictionary<WebView, string> indirizziCaricati = new Dictionary<WebView, string>();
         readonly Dictionary<WebView, string> pagineCaricate = new Dictionary<WebView, string>();
+        readonly Dictionary<WebView, string> sorgentiCaricate = new Dictionary<WebView, string>();
 
         /// <summary>
         /// Prints the screen and answers it.
@@ -148,7 +149,7 @@ namespace ConsoleDevice
                     Riga(sb, livello, (radio.IsChecked ? "(o) " : "( ) ") + radio.Content, radio, () => radio.IsChecked = true);
                     return;
                 case Button button:
-                    Riga(sb, livello, "[" + (string.IsNullOrEmpty(button.Text) ? Nome(button) : button.Text) + "]", button, () => ((IButtonController)button).SendClicked());
+                    Riga(sb, livello, "[" + (!string.IsNullOrEmpty(button.Text) ? button.Text : button.ImageSource is FontImageSource icona && !string.IsNullOrEmpty(icona.Glyph) ? "icona " + ((int)icona.Glyph[0]).ToString("x4") : button.ImageSource is FileImageSource file ? file.File : Nome(button)) + "]", button, () => ((IButtonController)button).SendClicked());
                     return;
                 case SearchBar ricerca:
                     Riga(sb, livello, Campo(ricerca, ricerca.Text, ricerca.Placeholder), ricerca, null);
@@ -386,9 +387,9 @@ namespace ConsoleDevice
             foreach (var web in Discendenti(pagina).OfType<WebView>())
             {
                 if (web.Source is UrlWebViewSource sorgente && !string.IsNullOrEmpty(sorgente.Url)
-                    && (!indirizziCaricati.TryGetValue(web, out var caricato) || caricato != sorgente.Url))
+                    && (!sorgentiCaricate.TryGetValue(web, out var caricata) || caricata != sorgente.Url))
                 {
-                    indirizziCaricati[web] = sorgente.Url;
+                    sorgentiCaricate[web] = sorgente.Url;
                     _ = Naviga(web, sorgente.Url);
                     return true;
                 }

@@ -31,7 +31,7 @@ namespace RennoRoServer
                     {
                         return Results.Redirect("/" + azienda + "/PagamentoKO?codice=404&messaggio=" + Uri.EscapeDataString("Ordine non trovato"));
                     }
-                    if (!ordine.Pagato)
+                    if (!stato.Pagati.Contains(ordine.GuidWeb))
                     {
                         return Results.Redirect("/" + azienda + "/PagamentoKO?codice=05&messaggio=" + Uri.EscapeDataString("Pagamento non autorizzato"));
                     }
@@ -48,7 +48,7 @@ namespace RennoRoServer
             {
                 lock (servizi)
                 {
-                    return guidWeb != null && stato.UrbaniPagati.Contains(guidWeb)
+                    return guidWeb != null && stato.Urbani.ContainsKey(guidWeb) && stato.Pagati.Contains(guidWeb)
                         ? Results.Redirect("/" + azienda + "/PagamentoOK?guidWeb=" + guidWeb)
                         : Results.Redirect("/" + azienda + "/PagamentoKO?codice=05&messaggio=" + Uri.EscapeDataString("Pagamento non autorizzato"));
                 }

@@ -207,7 +207,7 @@ namespace RennoRoServer
         /// <summary>The urban ticket of that GuidWeb, once paid.</summary>
         public MyPrenotazione ritornaDettagliPrenotazione(string guidWeb)
         {
-            if (guidWeb == null || !stato.Urbani.TryGetValue(guidWeb, out var urbano) || !stato.UrbaniPagati.Contains(guidWeb))
+            if (guidWeb == null || !stato.Urbani.TryGetValue(guidWeb, out var urbano) || !stato.Pagati.Contains(guidWeb))
             {
                 throw new ErroreServizio("Biglietto urbano non trovato o non pagato.");
             }

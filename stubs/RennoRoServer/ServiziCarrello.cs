@@ -278,7 +278,7 @@ namespace RennoRoServer
             {
                 throw new ErroreServizio("L'acquisto risulta già " + (esistente.Pagato ? "pagato" : "elaborato") + ": la prenotazione è stata elaborata.");
             }
-            var ordine = new Ordine { GuidWeb = guid, IdPrenotato = prenotato?.Id ?? 0, TipoPagamento = tipoPagamento, Pagato = esistente?.Pagato ?? false };
+            var ordine = new Ordine { GuidWeb = guid, IdPrenotato = prenotato?.Id ?? 0, TipoPagamento = tipoPagamento };
             foreach (var riga in carrello.SelectMany(c => c.ListPrenotazioni))
             {
                 riga.IdPrenotato = ordine.IdPrenotato;

@@ -58,21 +58,15 @@ namespace RennoRoServer
         public int NuovoId() => ++ultimoId;
 
         /// <summary>
-        /// The billing stand-in's switch: only a test marks an order paid.
+        /// The billing stand-in's switch: only a test marks a purchase (an order or an urban ticket,
+        /// by its GuidWeb) paid, before or after it reaches the payment page.
         /// </summary>
         public void SegnaPagato(string guidWeb)
         {
-            if (Ordini.TryGetValue(guidWeb, out var ordine))
-            {
-                ordine.Pagato = true;
-            }
-            if (Urbani.ContainsKey(guidWeb))
-            {
-                UrbaniPagati.Add(guidWeb);
-            }
+            Pagati.Add(guidWeb);
         }
 
-        public HashSet<string> UrbaniPagati { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public HashSet<string> Pagati { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public MyNodo Nodo(int id) => dati.Nodi.FirstOrDefault(n => n.Id == id);
 
