@@ -301,7 +301,7 @@ namespace RennoRo.ViewModels
                 if (_FiltroRicercaNodiLineeCarnet != value)
                 {
                     _FiltroRicercaNodiLineeCarnet = value;
-                    OnPropertyChanged("FiltroRicercaNodiLineaCarnet");
+                    OnPropertyChanged("FiltroRicercaNodiLineeCarnet");
                     FiltraNodiLineeCarnet();
                 }
             }

@@ -71,7 +71,7 @@ namespace RennoRo.ViewModels
             {
                 _FiltroRicercaNodiPartenza = value;
                 OnPropertyChanged("FiltroRicercaNodiPartenza");
-                ListaNodiPartenzaFiltrata = Filtra(ListaNodiPartenzaCompleta, value);
+                ListaNodiPartenzaFiltrata = RicercaViaggioViewModel.Filtra(ListaNodiPartenzaCompleta, value);
             }
         }
 
@@ -82,7 +82,7 @@ namespace RennoRo.ViewModels
             {
                 _FiltroRicercaNodiArrivo = value;
                 OnPropertyChanged("FiltroRicercaNodiArrivo");
-                ListaNodiArrivoFiltrata = Filtra(ListaNodiArrivoCompleta, value);
+                ListaNodiArrivoFiltrata = RicercaViaggioViewModel.Filtra(ListaNodiArrivoCompleta, value);
             }
         }
 
@@ -92,17 +92,6 @@ namespace RennoRo.ViewModels
         public bool VisualizzaAltriOrari
         {
             get { return VariabiliGlobali.ConfigurazioneApp?.listaPulsantiOrari?.Any(p => p.listaLinee.Count > 0) ?? false; }
-        }
-
-        private static List<MyNodo> Filtra(List<MyNodo> listaCompleta, string filtro)
-        {
-            if (listaCompleta == null)
-            {
-                return new List<MyNodo>();
-            }
-            return string.IsNullOrEmpty(filtro)
-                ? listaCompleta.ToList()
-                : listaCompleta.Where(x => x.Descrizione.ToLower().Contains(filtro.ToLower())).ToList();
         }
 
         public async Task<List<MyNodo>> RecuperaListaNodiPartenza()

@@ -367,7 +367,10 @@ namespace RennoRo.ViewModels
 
         #region Metodi
 
-        private static List<MyNodo> Filtra(List<MyNodo> listaCompleta, string filtro)
+        /// <summary>
+        /// The stops whose name holds the filter, in any case; all of them for no filter.
+        /// </summary>
+        internal static List<MyNodo> Filtra(List<MyNodo> listaCompleta, string filtro)
         {
             if (listaCompleta == null)
             {
