@@ -59,8 +59,9 @@ namespace ConsoleDevice
                 Visita(pagina, sb, 0);
                 foreach (var voce in BarraStrumenti(pagina))
                 {
-                    voci.Add(new Voce { Testo = voce.Text, Tocco = () => ((IMenuItemController)voce).Activate() });
-                    sb.AppendLine("[toolbar " + voce.Text + "]");
+                    string testo = !string.IsNullOrEmpty(voce.Text) ? voce.Text : (voce.IconImageSource as FileImageSource)?.File?.Split('.')[0];
+                    voci.Add(new Voce { Testo = testo, Tocco = () => ((IMenuItemController)voce).Activate() });
+                    sb.AppendLine("[toolbar " + testo + "]");
                 }
             }
             switch (avvisoInAttesa)

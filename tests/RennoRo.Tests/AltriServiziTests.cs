@@ -55,6 +55,16 @@ namespace RennoRo.Tests
             Assert.Contains("Dettaglio abbonamento", dettaglio);
             Assert.Contains("[QR ", dettaglio);
             Assert.Contains("Rossi Giulia", dettaglio);
+
+            // The season ticket books trips for a customer whose preferred lines are the urban ones.
+            Esegui("menu", "tap Impostazioni", "pick PickerCodificaLinee Urbane", "menu", "tap Ricerca Viaggio", "tap tessera");
+            var ricerca = Esegui("row 1 Rossi Giulia");
+            Assert.Contains("Sulmona", ricerca);
+            Assert.Contains("Campobasso", ricerca);
+            Esegui("focus andata");
+            ScegliData(Prossimo(DayOfWeek.Saturday));
+            var corse = Esegui("tap Cerca");
+            Assert.Contains("Costo: 0,00", corse);
         }
 
         [Fact]

@@ -156,19 +156,20 @@ namespace RennoRo.View.Popup
                 
                 // This is set before the push, so it is already true when the new page is built.
                 VariabiliGlobali.DatiRicercaImpostati = true;
-                await Navigation.PushAsync(new RicercaViaggioPage());
+                // A popup is not on the section's stack: the search opens on the section shown.
+                await App.root.Detail.Navigation.PushAsync(new RicercaViaggioPage());
 
 
                 
                 // The count is read once, and index 0 is removed each time, so every page except
                 // the last one is removed. That last page is the search page just pushed. On
                 // Android each removal waits 100 ms first.
-                for (int i = 0, numeroPagineNavigationStack = Navigation.NavigationStack.Count; i < numeroPagineNavigationStack - 1; i++)
+                for (int i = 0, numeroPagineNavigationStack = App.root.Detail.Navigation.NavigationStack.Count; i < numeroPagineNavigationStack - 1; i++)
                 {
                     if (Device.RuntimePlatform.ToLower() == "android")
                         await System.Threading.Tasks.Task.Delay(100);
 
-                    Navigation.RemovePage(Navigation.NavigationStack[0]);
+                    App.root.Detail.Navigation.RemovePage(App.root.Detail.Navigation.NavigationStack[0]);
                 }
 
             }
