@@ -64,6 +64,11 @@ namespace Rg.Plugins.Popup.Pages
 
         protected virtual bool OnBackgroundClicked() => true;
 
+        /// <summary>
+        /// Back closes the popup unless the popup handles it.
+        /// </summary>
+        protected override bool OnBackButtonPressed() => false;
+
         internal void Mostra()
         {
             SendAppearing();

@@ -62,5 +62,32 @@ namespace RennoRo.Tests
 
             Assert.Equal(giorno.AddDays(1), prenotazione.DataViaggio);
         }
+
+        [Fact]
+        public async Task StoricoCollegaRitornoECambioFiltraERipeteIlViaggio()
+        {
+            await AvviaApp();
+            var andata = Prossimo(DayOfWeek.Friday);
+            CercaViaggio("Roma", "Campobasso", andata, andata.AddDays(1));
+            Esegui("row 1 f217", "row 1 f217", "tap [Paga]");
+            Accedi();
+            Esegui("tap [Paga]", "tap >>", "tap >>", "tap Paga a bordo", "tap >>", "tap >>", "tap >>", "tap >>");
+            var ordine = Esegui("tap >>");
+            Assert.Contains("Il tuo ordine", ordine);
+
+            Esegui("menu", "tap Area Utente");
+            Assert.Contains("Viaggio del " + andata.ToString("dd/MM/yyyy"), Esegui("tap I miei viaggi"));
+            Assert.Contains("Ordina per", Esegui("tap Cerca"));
+            // The filter's default week ends today, before the trip.
+            Assert.Contains("Nessun risultato.", Esegui("tap CERCA"));
+            Esegui("back", "tap I miei viaggi");
+            var dettaglio = Esegui("row 1");
+            Assert.Contains("Ritorno", dettaglio);
+            Assert.Contains("12:00 - Campobasso", dettaglio);
+
+            var ripeti = Esegui("tap Ripeti viaggio");
+            Assert.Contains("\"Roma Tiburtina\"", ripeti);
+            Assert.Contains("\"Campobasso\"", ripeti);
+        }
     }
 }
