@@ -79,8 +79,8 @@ namespace RennoRo.Tests
             Assert.Contains("Viaggio del " + andata.ToString("dd/MM/yyyy"), Esegui("tap I miei viaggi"));
             Assert.Contains("Ordina per", Esegui("tap Cerca"));
             // The filter's default week ends today, before the trip.
-            Assert.Contains("Nessun risultato.", Esegui("tap CERCA"));
-            Esegui("back", "tap I miei viaggi");
+            Assert.DoesNotContain("Viaggio del " + andata.ToString("dd/MM/yyyy"), Esegui("tap CERCA"));
+            Esegui("menu", "tap Area Utente", "tap I miei viaggi");
             var dettaglio = Esegui("row 1");
             Assert.Contains("Ritorno", dettaglio);
             Assert.Contains("12:00 - Campobasso", dettaglio);
