@@ -73,7 +73,7 @@ namespace ConsoleDevice
         {
             var campi = voci.Select(v => v.Elemento).OfType<T>().Distinct().ToList();
             return campi.FirstOrDefault(c => string.Equals(Nome(c), nome, StringComparison.OrdinalIgnoreCase))
-                ?? campi.FirstOrDefault(c => Contiene(Segnaposto(c), nome) || (c is Picker p && Contiene(p.Title, nome)))
+                ?? campi.FirstOrDefault(c => Contiene(Segnaposto(c), nome) || (c is Picker p && Contiene(NomePicker(p), nome)))
                 ?? campi.FirstOrDefault(c => Contiene(Nome(c), nome) || (c is Switch s && Contiene(NomeInterruttore(s), nome)));
         }
 

@@ -165,7 +165,7 @@ namespace ConsoleDevice
                     Riga(sb, livello, NomeInterruttore(interruttore) + ": " + (interruttore.IsToggled ? "sì" : "no"), interruttore, null);
                     return;
                 case Picker picker:
-                    Riga(sb, livello, (Nome(picker) != "" ? Nome(picker) : picker.Title) + ": <" + (picker.SelectedIndex >= 0 ? VocePicker(picker, picker.SelectedIndex) : "") + "> ("
+                    Riga(sb, livello, NomePicker(picker) + ": <" + (picker.SelectedIndex >= 0 ? VocePicker(picker, picker.SelectedIndex) : "") + "> ("
                         + string.Join(" | ", Enumerable.Range(0, NumeroVociPicker(picker)).Select(i => VocePicker(picker, i))) + ")", picker, null);
                     return;
                 case DatePicker data:
@@ -278,6 +278,10 @@ namespace ConsoleDevice
                 ? string.Join(" ", contenitore.Children.OfType<Label>().Select(l => l.Text))
                 : "interruttore";
         }
+
+        /// <summary>A picker is named by its x:Name, else its title, else its first item.</summary>
+        static string NomePicker(Picker picker) =>
+            Nome(picker) != "" ? Nome(picker) : !string.IsNullOrEmpty(picker.Title) ? picker.Title : NumeroVociPicker(picker) > 0 ? VocePicker(picker, 0) : "";
 
         static int NumeroVociPicker(Picker picker) => picker.ItemsSource?.Count ?? picker.Items.Count;
 

@@ -27,6 +27,11 @@ namespace RennoRo.Tests
             Assert.Contains("Il tuo ordine", PagaConCarta());
             var carnet = ServerDiProva.Stato.Prenotazioni.Last(p => p.IsCarnet);
             Assert.Equal("S", carnet.FlgPagata);
+            Esegui("menu", "tap Area Utente", "tap I miei viaggi");
+            var dettaglio = Esegui("row 1");
+            Assert.Contains("Dettaglio carnet", dettaglio);
+            Assert.Contains("Corse residue: 10", dettaglio);
+            Assert.Contains("[browser] http://127.0.0.1:", Esegui("tap Ristampa"));
 
             Esegui("menu", "tap Home");
             CercaViaggio("Tivoli", "Sulmona", Prossimo(DayOfWeek.Saturday));
@@ -92,6 +97,7 @@ namespace RennoRo.Tests
 
             Esegui("menu", "tap Orari", "focus Partenza", "tap Roma", "focus Arrivo", "tap Isernia");
             Assert.Contains("Orari Roma Tiburtina - Isernia", Esegui("tap Cerca l'orario"));
+            Assert.Contains("[browser] http://127.0.0.1:", Esegui("back", "pick Orari Linea 2").Replace("localhost", "127.0.0.1"));
 
             Esegui("menu", "tap Biglietterie", "type searchBar pescara");
             Assert.Contains("Posizione non disponibile", Esegui("row 1"));
@@ -99,6 +105,8 @@ namespace RennoRo.Tests
             Assert.Contains("[browser] http://maps.google.com/?q=42.0480,13.9262", Esegui("row 1"));
 
             Assert.Contains("[apri] mailto:info@obderenbus.example", Esegui("menu", "tap Contatti", "tap info@"));
+            Assert.Contains("[browser] https://www.obderenbus.example/", Esegui("tap https://www"));
+            Assert.Contains("[apri] tel:+39%200864%20555010", Esegui("tap 555010"));
             Assert.Contains("[apri] mailto:segnalazioni@obderenbus.example?subject=Segnalazione", Esegui("menu", "tap Segnalazioni", "tap Invia segnalazione"));
 
             Esegui("menu", "tap Impostazioni", "pick PickerCodificaLinee Urbane");

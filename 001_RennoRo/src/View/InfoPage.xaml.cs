@@ -72,7 +72,7 @@ namespace RennoRo.View
                 // The label is empty until Load fills it, so an early tap does nothing.
                 if (string.IsNullOrWhiteSpace(label.Text) == false)
                 {
-                    await Browser.OpenAsync(new Uri($"tel:{label.Text }"));
+                    await Launcher.OpenAsync(new Uri($"tel:{label.Text }"));
                 }
             }
             catch { }
