@@ -74,5 +74,22 @@ namespace RennoRo.Tests
             Esegui("tap Login");
             Assert.Contains("Email o password non corretti.", Accedi("luca.verdi@example.it", nuova));
         }
+
+        [Fact]
+        public async Task PromozioniAttiveEPaginaDellePromozioni()
+        {
+            await AvviaApp();
+            var pagina = Esegui("menu", "tap Promozioni");
+            Assert.Contains("Accedi per attivarla", pagina);
+            Assert.Contains("Per continuare accedi", Esegui("web /obderenbusmobile/Login"));
+            Accedi();
+
+            var attivazione = Esegui("web /obderenbusmobile/StampaDirettaAttivazionePromozione?idPrenotato=1&idPromozione=1");
+            Assert.Contains("[browser] http://127.0.0.1:", attivazione);
+            Assert.Contains("Attiva", attivazione);
+
+            Esegui("menu", "tap Area Utente");
+            Assert.Contains("Sconto giovani", Esegui("tap Promozioni attive"));
+        }
     }
 }
