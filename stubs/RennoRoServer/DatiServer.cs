@@ -96,7 +96,6 @@ namespace RennoRoServer
         public int GiorniValidita { get; set; }
         public int NTitoloCarnet { get; set; }
         public int Mesi { get; set; }
-        public decimal Costo { get; set; }
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ namespace RennoRoServer
             {
                 lock (servizi)
                 {
-                    var cliente = dati.Clienti.FirstOrDefault(c => c.Prenotato.Id == idPrenotato);
+                    var cliente = servizi.ClienteDi(idPrenotato);
                     var promozione = dati.Promozioni.FirstOrDefault(p => p.Id == idPromozione && !p.Automatica);
                     if (cliente == null || promozione == null)
                     {

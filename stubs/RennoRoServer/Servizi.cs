@@ -1,7 +1,6 @@
 // Stand-in for the operator's booking server: the services the app calls, one public method each,
 // named and with parameters as in the app's ServiziBase; a refusal is an ErroreServizio.
 using System;
-using System.Collections.Generic;
 using Newtonsoft.Json;
 using RennoRo.Models;
 
@@ -11,13 +10,11 @@ namespace RennoRoServer
     {
         readonly DatiServer dati;
         readonly StatoServer stato;
-        readonly List<Cliente> clienti;
 
         public Servizi(DatiServer dati)
         {
             this.dati = dati;
             stato = new StatoServer(dati);
-            clienti = dati.Clienti;
         }
 
         /// <summary>What the server keeps in memory; a test marks orders paid through it.</summary>

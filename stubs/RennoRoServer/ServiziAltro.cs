@@ -161,7 +161,7 @@ namespace RennoRoServer
         public ObservableCollection<MyDatiCarrello> AddCarrelloAbbonamentoAsync(DatiAcquistoRinnovoAbbonamenti dati, ObservableCollection<MyDatiCarrello> carrello)
         {
             var prodotto = this.dati.Abbonamenti.FirstOrDefault(a => a.Id == dati.IdTitolo) ?? throw new ErroreServizio("Scegliere un titolo.");
-            var abbonato = clienti.SelectMany(c => c.Abbonati).FirstOrDefault(a => a.Id == dati.IdAbbonato) ?? throw new ErroreServizio("Scegliere l'abbonato.");
+            var abbonato = this.dati.Clienti.SelectMany(c => c.Abbonati).FirstOrDefault(a => a.Id == dati.IdAbbonato) ?? throw new ErroreServizio("Scegliere l'abbonato.");
             DateTime inizio = Data(dati.DataInizioValidita);
             var titolo = TitoloVenduto(prodotto, dati.IdNodoPartenza, dati.IdNodoDestinazione);
             titolo.PostiRichiesti = 1;

@@ -11,7 +11,7 @@ namespace RennoRoServer
 {
     public partial class Servizi
     {
-        Cliente ClienteDi(int idPrenotato) => clienti.FirstOrDefault(c => c.Prenotato.Id == idPrenotato && idPrenotato > 0);
+        internal Cliente ClienteDi(int idPrenotato) => dati.Clienti.FirstOrDefault(c => c.Prenotato.Id == idPrenotato && idPrenotato > 0);
 
         static ObservableCollection<MyDatiCarrello> Reindicizza(IEnumerable<MyDatiCarrello> carrello)
         {
@@ -145,7 +145,6 @@ namespace RennoRoServer
             }
             var ids = carrello[index].ListPrenotazioni.Select(p => p.Id).ToList();
             stato.InAttesa.RemoveAll(p => ids.Contains(p.Id));
-            stato.Prenotazioni.RemoveAll(p => ids.Contains(p.Id) && p.FlgStato == "ATTESA");
             return Reindicizza(carrello.Where((c, i) => i != index));
         }
 
@@ -254,7 +253,7 @@ namespace RennoRoServer
             {
                 richiestaFatturazione.GuidWeb = ordine.GuidWeb;
             }
-            bool posti = dati.Config.SceltaPostiAttiva && ordine.Righe.Any(r => r.NumeroPosto > 0 && (r.IsBiglietto));
+            bool posti = dati.Config.SceltaPostiAttiva && ordine.Righe.Any(r => r.NumeroPosto > 0 && r.IsBiglietto);
             if (!posti)
             {
                 return null;
@@ -348,10 +347,9 @@ namespace RennoRoServer
             var riga = stato.InAttesa.Concat(stato.Prenotazioni).FirstOrDefault(p => p.Id == idPrenotazione)
                 ?? throw new ErroreServizio("Prenotazione non trovata o scaduta.");
             var corsa = dati.Corse.First(c => c.Id == riga.codtracorsa);
-            var altri = stato.Occupanti(corsa.Id, riga.DataViaggio.Value).Where(p => !string.Equals(p.GuidWeb, riga.GuidWeb, StringComparison.OrdinalIgnoreCase));
-            var diAltri = altri.Select(p => p.NumeroPosto.Value).ToList();
-            bool occupato = diAltri.Contains(numeroPosto)
-                || stato.Occupanti(corsa.Id, riga.DataViaggio.Value).Any(p => p.Id != riga.Id && p.NumeroPosto == numeroPosto)
+            var occupanti = stato.Occupanti(corsa.Id, riga.DataViaggio.Value).ToList();
+            var diAltri = occupanti.Where(p => !string.Equals(p.GuidWeb, riga.GuidWeb, StringComparison.OrdinalIgnoreCase)).Select(p => p.NumeroPosto.Value).ToList();
+            bool occupato = occupanti.Any(p => p.Id != riga.Id && p.NumeroPosto == numeroPosto)
                 || !StatoServer.PostiPrenotabili(stato.Veicolo(corsa)).Contains(numeroPosto);
             if (!occupato)
             {

@@ -11,7 +11,7 @@ namespace RennoRoServer
     public partial class Servizi
     {
         Cliente ClientePerEmail(string email) =>
-            clienti.FirstOrDefault(c => string.Equals(c.Prenotato.Email, email?.Trim(), StringComparison.OrdinalIgnoreCase));
+            dati.Clienti.FirstOrDefault(c => string.Equals(c.Prenotato.Email, email?.Trim(), StringComparison.OrdinalIgnoreCase));
 
         /// <summary>The customer as the app sees it, with the promotions activated and their bookings.</summary>
         MyPrenotato Profilo(Cliente cliente)
@@ -57,9 +57,9 @@ namespace RennoRoServer
             {
                 throw new ErroreServizio("Esiste già un account con l'email " + prenotato.Email + ".");
             }
-            prenotato.Id = clienti.Select(c => c.Prenotato.Id).DefaultIfEmpty(0).Max() + 1;
+            prenotato.Id = dati.Clienti.Select(c => c.Prenotato.Id).DefaultIfEmpty(0).Max() + 1;
             prenotato.Email = prenotato.Email.Trim();
-            clienti.Add(new Cliente { Prenotato = prenotato, Password = prenotato.NewPwd });
+            dati.Clienti.Add(new Cliente { Prenotato = prenotato, Password = prenotato.NewPwd });
             prenotato.NewPwd = null;
             return new EsitoRegistrazione
             {
@@ -81,7 +81,7 @@ namespace RennoRoServer
 
         public string ModificaProfiloAsync(MyPrenotato prenotato)
         {
-            var cliente = clienti.FirstOrDefault(c => c.Prenotato.Id == prenotato.Id) ?? throw new ErroreServizio("Account non trovato.");
+            var cliente = ClienteDi(prenotato.Id) ?? throw new ErroreServizio("Account non trovato.");
             var stessaEmail = ClientePerEmail(prenotato.Email);
             if (string.IsNullOrWhiteSpace(prenotato.Email) || (stessaEmail != null && stessaEmail != cliente))
             {
@@ -96,8 +96,8 @@ namespace RennoRoServer
         /// <summary>Deletes the account with its bookings and promotions.</summary>
         public string CancellaProfiloAsync(int idPrenotato)
         {
-            var cliente = clienti.FirstOrDefault(c => c.Prenotato.Id == idPrenotato) ?? throw new ErroreServizio("Account non trovato.");
-            clienti.Remove(cliente);
+            var cliente = ClienteDi(idPrenotato) ?? throw new ErroreServizio("Account non trovato.");
+            dati.Clienti.Remove(cliente);
             stato.Prenotazioni.RemoveAll(p => p.IdPrenotato == idPrenotato);
             return "Il tuo account è stato eliminato.";
         }
