@@ -67,12 +67,14 @@ namespace ConsoleDevice
         }
 
         /// <summary>
-        /// A field by x:Name or placeholder.
+        /// A field by x:Name, else the first one after the label that reads that name, else by placeholder.
         /// </summary>
         T Campo<T>(string nome) where T : Element
         {
             var campi = voci.Select(v => v.Elemento).OfType<T>().Distinct().ToList();
             return campi.FirstOrDefault(c => string.Equals(Nome(c), nome, StringComparison.OrdinalIgnoreCase))
+                ?? voci.SkipWhile(v => !(v.Elemento is Label l && string.Equals(l.Text?.Trim().TrimEnd(':'), nome, StringComparison.OrdinalIgnoreCase))).Skip(1)
+                    .Select(v => v.Elemento).OfType<T>().FirstOrDefault()
                 ?? campi.FirstOrDefault(c => Contiene(Segnaposto(c), nome) || (c is Picker p && Contiene(NomePicker(p), nome)))
                 ?? campi.FirstOrDefault(c => Contiene(Nome(c), nome) || (c is Switch s && Contiene(NomeInterruttore(s), nome)));
         }
@@ -111,6 +113,13 @@ namespace ConsoleDevice
         {
             var parti = resto.Split(new[] { ' ' }, 2);
             string valore = parti.Length > 1 ? parti[1] : "";
+            if (dataInAttesa != null && DateTime.TryParseExact(resto, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var scelta))
+            {
+                var dialogo = dataInAttesa;
+                dataInAttesa = null;
+                dialogo.Date = scelta;
+                return null;
+            }
             var data = Campo<DatePicker>(parti[0]);
             if (data != null)
             {
@@ -201,11 +210,16 @@ namespace ConsoleDevice
         }
 
         /// <summary>
-        /// The hardware back: it closes the popup on top, else the modal page, else the open menu,
+        /// The hardware back: it closes the date dialog, else the popup on top, else the modal page, else the open menu,
         /// else it goes to the app.
         /// </summary>
         string Indietro()
         {
+            if (dataInAttesa != null)
+            {
+                dataInAttesa = null;
+                return null;
+            }
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {

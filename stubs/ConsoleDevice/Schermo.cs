@@ -32,6 +32,10 @@ namespace ConsoleDevice
 
         int rigaCorrente;
 
+        /// <summary>The date dialog the app opened by focusing a DatePicker, until it is answered.</summary>
+        DatePicker dataInAttesa;
+        readonly HashSet<DatePicker> dateSeguite = new HashSet<DatePicker>();
+
         List<Voce> voci = new List<Voce>();
         readonly Dictionary<WebView, string> indirizziCaricati = new Dictionary<WebView, string>();
         readonly Dictionary<WebView, string> pagineCaricate = new Dictionary<WebView, string>();
@@ -57,12 +61,17 @@ namespace ConsoleDevice
             {
                 sb.AppendLine("==== " + (pagina.Title ?? "") + " ====");
                 Visita(pagina, sb, 0);
+                SeguiDate(pagina);
                 foreach (var voce in BarraStrumenti(pagina))
                 {
                     string testo = !string.IsNullOrEmpty(voce.Text) ? voce.Text : (voce.IconImageSource as FileImageSource)?.File?.Split('.')[0];
                     voci.Add(new Voce { Testo = testo, Tocco = () => ((IMenuItemController)voce).Activate() });
                     sb.AppendLine("[toolbar " + testo + "]");
                 }
+            }
+            if (dataInAttesa != null)
+            {
+                sb.AppendLine("[data] " + Nome(dataInAttesa) + ": " + dataInAttesa.Date.ToString("yyyy-MM-dd"));
             }
             switch (avvisoInAttesa)
             {
@@ -104,6 +113,28 @@ namespace ConsoleDevice
         }
 
         static string Nome(Element elemento) => elemento.StyleId ?? "";
+
+        /// <summary>
+        /// As on Android, a DatePicker the app focuses, even a hidden one, opens its date dialog.
+        /// </summary>
+        void SeguiDate(Element elemento)
+        {
+            if (elemento is DatePicker data && dateSeguite.Add(data))
+            {
+                data.FocusChangeRequested += (s, e) =>
+                {
+                    if (e.Focus)
+                    {
+                        dataInAttesa = data;
+                        e.Result = true;
+                    }
+                };
+            }
+            foreach (var figlio in ((IElementController)elemento).LogicalChildren)
+            {
+                SeguiDate(figlio);
+            }
+        }
 
         /// <summary>
         /// The tap of the element or of its nearest ancestor with a tap gesture, if any.
@@ -321,9 +352,11 @@ namespace ConsoleDevice
                         break;
                     case ViewCell vista when vista.View != null:
                         var sottoRighe = new StringBuilder();
-                        rigaCorrente = i + 1;
+                        // Inside an inner list, the outer list's row number holds.
+                        int rigaEsterna = rigaCorrente;
+                        rigaCorrente = rigaEsterna != 0 ? rigaEsterna : i + 1;
                         Visita(vista.View, sottoRighe, 0);
-                        rigaCorrente = 0;
+                        rigaCorrente = rigaEsterna;
                         interno.Append(string.Join(" | ", sottoRighe.ToString().Split('\n').Select(r => r.Trim()).Where(r => r.Length > 0)));
                         break;
                 }

@@ -21,9 +21,11 @@ namespace RennoRo.Tests
             await AvviaApp();
             Esegui("tap Login");
             Accedi();
+            var domani = DateTime.Today.AddDays(1);
             Esegui("menu", "tap Carnet Viaggi", "focus Nodo Partenza", "tap Tivoli", "focus Nodo Arrivo", "tap Sulmona", "focus linea", "row 1");
+            Esegui("focus validità", "pick " + domani.ToString("yyyy-MM-dd"));
             Assert.Contains("Carnet 10 corse", Esegui("tap Cerca"));
-            Assert.Contains("CARNET 10 CORSE", Esegui("row 1 icona"));
+            Assert.Contains("CARNET 10 CORSE | Validità: " + domani.ToString("dd/MM/yyyy"), Esegui("row 1 icona"));
             Assert.Contains("Il tuo ordine", PagaConCarta());
             var carnet = ServerDiProva.Stato.Prenotazioni.Last(p => p.IsCarnet);
             Assert.Equal("S", carnet.FlgPagata);
@@ -53,6 +55,9 @@ namespace RennoRo.Tests
             Esegui("tap Campobasso", "focus linea", "row 1", "focus titolo");
             var scelto = Esegui("row 1");
             Assert.Contains(DateTime.Today.AddMonths(1).AddDays(-1).ToString("dd/MM/yyyy"), scelto);
+            var settimana = DateTime.Today.AddDays(7);
+            Assert.Contains(settimana.AddMonths(1).AddDays(-1).ToString("dd/MM/yyyy"), Esegui("focus validità", "pick " + settimana.ToString("yyyy-MM-dd")));
+            Esegui("focus validità", "pick " + DateTime.Today.ToString("yyyy-MM-dd"));
             Assert.Contains("Abbonamento mensile", Esegui("tap [Acquista]"));
 
             var dettaglio = PagaConCarta();

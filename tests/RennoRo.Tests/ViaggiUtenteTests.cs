@@ -80,6 +80,8 @@ namespace RennoRo.Tests
             Assert.Contains("Ordina per", Esegui("tap Cerca"));
             // The filter's default week ends today, before the trip.
             Assert.DoesNotContain("Viaggio del " + andata.ToString("dd/MM/yyyy"), Esegui("tap CERCA"));
+            Esegui("tap Cerca", "focus Da", "pick " + andata.ToString("yyyy-MM-dd"), "focus A", "pick " + andata.ToString("yyyy-MM-dd"));
+            Assert.Contains("Viaggio del " + andata.ToString("dd/MM/yyyy"), Esegui("tap CERCA"));
             Esegui("menu", "tap Area Utente", "tap I miei viaggi");
             var dettaglio = Esegui("row 1");
             Assert.Contains("Ritorno", dettaglio);
