@@ -135,8 +135,8 @@ namespace RennoRoServer
         }
 
         /// <summary>
-        /// The runs of the search's day: outbound from departure to arrival on dataP, the way back
-        /// on dataR. A trip with a change is one row (HasCoinc) plus its two legs.
+        /// The runs of the search's day that have not left: outbound from departure to arrival on
+        /// dataP, the way back on dataR. A trip with a change is one row (HasCoinc) plus its two legs.
         /// </summary>
         public MyDatiCorse RecuperaListaCorseAsync(DatiRicerca datiRicerca, MyCorsa corsaAndata)
         {
@@ -147,7 +147,7 @@ namespace RennoRoServer
             // A return ticket is paid on the way out: the way back costs nothing.
             bool costa = !(ritorno && datiRicerca.AR);
             var risultato = new MyDatiCorse { Ricerca = datiRicerca, Corse = new List<MyCorsa>(), CorseCoinc = new List<MyCorsaCoincidenza>() };
-            foreach (var viaggio in stato.Viaggi(p, a, data))
+            foreach (var viaggio in stato.Viaggi(p, a, data).Where(v => !StatoServer.Partito(v, data)))
             {
                 if (ritorno && corsaAndata != null && data == corsaAndata.DataViaggio.Date && viaggio[0].OraP <= corsaAndata.OraA)
                 {

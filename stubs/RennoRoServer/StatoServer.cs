@@ -119,10 +119,13 @@ namespace RennoRoServer
             return dati.Nodi.Where(a => a.Id != p && Enumerable.Range(0, 7).Any(g => Viaggi(p, a.Id, DateTime.Today.AddDays(g)).Count > 0)).ToList();
         }
 
-        /// <summary>Days from da, for 60 days, with a trip from p to a.</summary>
+        /// <summary>Whether the trip has left on that day, counted from its first leg's departure.</summary>
+        public static bool Partito(List<Tratta> viaggio, DateTime data) => data.Date + viaggio[0].OraP <= DateTime.Now;
+
+        /// <summary>Days from da, for 60 days, with a trip from p to a that has not left yet.</summary>
         public List<DateTime> Date(int p, int a, DateTime da)
         {
-            return Enumerable.Range(0, 60).Select(g => da.Date.AddDays(g)).Where(d => Viaggi(p, a, d).Count > 0).ToList();
+            return Enumerable.Range(0, 60).Select(g => da.Date.AddDays(g)).Where(d => Viaggi(p, a, d).Any(v => !Partito(v, d))).ToList();
         }
 
         /// <summary>The fare of one trip from p to a: Base plus PerKm a kilometre in a straight line.</summary>

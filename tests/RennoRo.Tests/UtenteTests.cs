@@ -90,6 +90,18 @@ namespace RennoRo.Tests
 
             Esegui("menu", "tap Area Utente");
             Assert.Contains("Sconto giovani", Esegui("tap Promozioni attive"));
+
+            // A trip booked with the promotion is listed under it at the next login, and opens.
+            var venerdi = Prossimo(DayOfWeek.Friday);
+            Esegui("menu", "tap Home");
+            CercaViaggio("Roma", "Pescara", venerdi);
+            Esegui("row 1 f217", "tap Scegli promozione", "tap Sconto giovani", "tap Applica");
+            Esegui("tap [Paga]", "tap >>", "tap >>", "tap Paga a bordo", "tap >>", "tap >>");
+            Esegui("menu", "tap Area Utente", "tap Logout", "tap Login");
+            Accedi();
+            var dettaglio = Esegui("menu", "tap Area Utente", "tap Promozioni attive", "row 1", "row 1");
+            Assert.Contains("Dettaglio viaggio", dettaglio);
+            Assert.Contains("Data: " + venerdi.ToString("dd/MM/yyyy"), dettaglio);
         }
     }
 }

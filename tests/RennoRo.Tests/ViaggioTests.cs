@@ -90,6 +90,9 @@ namespace RennoRo.Tests
                 corsa = (await servizi.RecuperaListaCorseAsync(ricerca, null)).Corse.First();
                 Assert.Equal(2, corsa.promozioneCorsa.Id);
                 Assert.Equal(Math.Round(corsa.Costo * 0.85m, 2), corsa.CostoTotale);
+
+                ricerca.dataP = DateTime.Today;
+                Assert.All((await servizi.RecuperaListaCorseAsync(ricerca, null)).Corse, c => Assert.True(DateTime.Today + c.OraP > DateTime.Now));
             }
         }
     }

@@ -175,7 +175,7 @@ namespace RennoRo.ViewModels
         /// <summary>
         /// Every row of the history, connections and returns included.
         /// </summary>
-        public List<MyPrenotazione> ListaStoricoPrenotazioni { get; set; }
+        public List<MyPrenotazione> ListaStoricoPrenotazioni { get; set; } = new List<MyPrenotazione>();
 
         /// <summary>
         /// The rows the history page lists.
@@ -358,7 +358,7 @@ namespace RennoRo.ViewModels
             }
             FormatName = null;
             FormatIniziali = null;
-            ListaStoricoPrenotazioni = null;
+            ListaStoricoPrenotazioni = new List<MyPrenotazione>();
             ListaStoricoPrenotazioniDaVisualizzare = null;
             IsVisible = true;
         }
