@@ -210,11 +210,7 @@ namespace RennoRo.Utility
                 listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = "\ue801" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = "\ue802" });
                 listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = "\ue803" });
-                if (VariabiliGlobali.ConfigurazioneApp.IsVisibleAcquistoUrbano)
-                {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Biglietti urbani", PageType = PageType.AcquistoUrbano, Icon = "\ue805" });
-                }
-                // Biglietti urbani, Promozioni, News and Orari appear only when their flags in ConfigurazioneApp are
+                // Promozioni, News and Orari appear only when their flags in ConfigurazioneApp are
                 // set.
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisiblePromozioni)
                 {

@@ -55,7 +55,7 @@ namespace RennoRo.ViewModels
         /// </summary>
         public void ApplicaModifiche(string sezione)
         {
-            if (sezione.ToLower() == "tipolinea" && TipoLineaSelezionato != null)
+            if (sezione.ToLower() == "tipolinea")
             {
                 App.db.AggiornaLineaPreferita(TipoLineaSelezionato.ID);
                 VariabiliGlobali.lineaPreferita = TipoLineaSelezionato;
