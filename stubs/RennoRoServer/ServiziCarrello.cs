@@ -339,7 +339,7 @@ namespace RennoRoServer
         }
 
         /// <summary>
-        /// Item1 false: the seat was free and is now the booking's; Item2 the seats of that run
+        /// Item1 true: the seat was free and is now the booking's; Item2 the seats of that run
         /// held by other purchases.
         /// </summary>
         public Tuple<bool, List<int>> ControlloPostoLibero(int idPrenotazione, int numeroPosto)
@@ -355,7 +355,7 @@ namespace RennoRoServer
             {
                 riga.NumeroPosto = numeroPosto;
             }
-            return Tuple.Create(occupato, diAltri);
+            return Tuple.Create(!occupato, diAltri);
         }
 
         public List<MyPrenotazione> GetUltimoAcquistoEffettuato(string guidWeb)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using RennoRo.Models;
@@ -23,6 +24,44 @@ namespace RennoRo.Tests
             Assert.Contains("12:00 => CAMPOBASSO", corse);
             Assert.Contains("Cambio a Sulmona", corse);
             Assert.Contains(lunedi.ToString("dd/MM/yyyy"), corse);
+
+            // A connection that waits past midnight counts the wait, not a day less.
+            var notte = new MyCorsaCoincidenza
+            {
+                CorsaA = new MyCorsa { OraP = new TimeSpan(22, 0, 0), OraA = new TimeSpan(23, 40, 0) },
+                CorsaB = new MyCorsa { OraP = new TimeSpan(0, 20, 0), OraA = new TimeSpan(1, 0, 0) },
+            };
+            Assert.Equal(new TimeSpan(3, 0, 0), notte.Durata);
+        }
+
+        [Fact]
+        public async Task AndataERitornoSenzaReteTornaIndietroUnaSolaVolta()
+        {
+            await AvviaApp();
+            Esegui("tap Acquista", "focus Partenza", "tap Roma", "focus Arrivo", "tap Pescara");
+            VariabiliGlobali.RestUrl = "http://127.0.0.1:1/{0}/{1}";
+            Assert.Contains("[avviso]", Esegui("toggle switchAndataERitorno"));
+
+            var schermo = Esegui("answer OK");
+
+            Assert.Contains("switchAndataERitorno: no", schermo);
+            Assert.DoesNotContain("[avviso]", schermo);
+        }
+
+        [Fact]
+        public async Task IlCalendarioFunzionaConIlSeparatoreDiDataDelTelefono()
+        {
+            await AvviaApp();
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var giorno = Prossimo(DayOfWeek.Monday).AddDays(7);
+                Assert.Contains(giorno.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), CercaViaggio("Roma", "Campobasso", giorno));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("it-IT");
+            }
         }
 
         [Fact]
@@ -35,6 +74,8 @@ namespace RennoRo.Tests
             Accedi();
             Esegui("tap [Paga]", "tap >>", "tap >>", "tap Paga a bordo", "tap >>");
             Assert.Contains("verde", Dispositivo.Mostra());
+            Esegui("tap verde");
+            Assert.Contains("bus 30 verde", Esegui("tap bus 30"));
 
             var ordine = Esegui("tap >>");
 
@@ -43,7 +84,21 @@ namespace RennoRo.Tests
             var prenotazione = ServerDiProva.Stato.Prenotazioni.Last();
             Assert.Equal("CONFERMATA", prenotazione.FlgStato);
             Assert.Equal("S", prenotazione.FlgTelefonica);
+            Assert.Equal(30, prenotazione.NumeroPosto);
             Assert.Empty(VariabiliGlobali.CarrelloViewModelGlobal.ListaDatiCarrello);
+        }
+
+        [Fact]
+        public async Task LaFatturaAziendaSpentaTogliIlModulo()
+        {
+            await AvviaApp();
+            CercaViaggio("Roma", "Pescara", Prossimo(DayOfWeek.Friday));
+            Esegui("row 1 f217", "tap [Paga]");
+            Accedi();
+            Esegui("tap [Paga]", "tap >>", "toggle switchRichiediFattura", "toggle zienda");
+            Assert.Contains("Ragione sociale", Esegui("pick Seleziona SOCIETÀ"));
+
+            Assert.DoesNotContain("Ragione sociale", Esegui("toggle zienda"));
         }
 
         [Fact]

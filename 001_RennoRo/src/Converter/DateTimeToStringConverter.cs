@@ -15,7 +15,7 @@ namespace RennoRo.Converter
         {
             if (value is DateTime && (DateTime)value != DateTime.MinValue)
             {
-                return ((DateTime)value).ToString("dd/MM/yyyy");
+                return ((DateTime)value).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
             return "";
         }

@@ -247,10 +247,10 @@ namespace RennoRo.Models
                     foreach (var item in groupByPromoPerIdPromo) {
                         MyPromozione mypromo = item.ElementAt(0);
                         int quantitaPromo = item.Count();
-                        temp = temp + "<p style='font - size:16px; color: black;'>- " + mypromo.Note + " (x" + quantitaPromo.ToString() + ")</p>";
+                        temp = temp + "<p style='font-size:16px; color: black;'>- " + mypromo.Note + " (x" + quantitaPromo.ToString() + ")</p>";
                     }
                 } else if (promozioneCorsa != null) {
-                    temp += "<p style='font - size:16px; color: black;'>- " + this.promozioneCorsa.Note + "</p>";
+                    temp += "<p style='font-size:16px; color: black;'>- " + this.promozioneCorsa.Note + "</p>";
                 }
                 return temp;
 

@@ -110,8 +110,10 @@ namespace RennoRo.Models
 
             var tempdurata = durataCorsaA.Add(durataCorsaB);
             // Adds the wait between A's arrival and B's departure, rounded to whole minutes. For
-            // example, A 08:00–10:00 and B 10:30–12:00 give 2h + 1h30 + 30m = 4h.
-            return tempdurata.Add(new TimeSpan(0, Convert.ToInt32((CorsaB.OraP - CorsaA.OraA).TotalMinutes), 0));
+            // example, A 08:00–10:00 and B 10:30–12:00 give 2h + 1h30 + 30m = 4h. When B leaves
+            // after midnight, the wait wraps like a leg: A at 23:40 and B at 00:20 wait 40m.
+            var attesa = CorsaB.OraP >= CorsaA.OraA ? CorsaB.OraP - CorsaA.OraA : CorsaB.OraP + (new TimeSpan(23, 59, 59) - CorsaA.OraA) + new TimeSpan(0, 0, 1);
+            return tempdurata.Add(new TimeSpan(0, Convert.ToInt32(attesa.TotalMinutes), 0));
         }
 
         /// <summary>

@@ -725,12 +725,11 @@ namespace RennoRo.Models
             // Holds at most two entries, in fixed order: cancel first, then change date.
             List<String> list = new List<string>();
 
-            // Because && binds tighter than ||, the COMPLETATA check applies only to the
-            // phone-booking clause. The carnet clause is tested on its own. A null Costo fails "==
-            // 0". Flag values are compared case-sensitively.
-            if ((FlgStato != "COMPLETATA" &&  // Condizione base, prenotazioni completate non possono essere modificate.
-                VariabiliGlobali.ConfigurazioneApp.PermettiAnnullaPrenotazioneTelefonicaUtente && FlgTelefonica == "S" && FlgPagata == "N") || // Se questa prenotazione davvero è una prenotazione telefonica e non è stata ancora pagata.
-                (VariabiliGlobali.ConfigurazioneApp.PermettiAnnullaPrenotazioneDaCarnetUtente && (IdPrenotazioneRiferimento != null && IdPrenotazioneRiferimento > 0) && Costo == 0)) // Infine se questa prenotazione è stata ottenuta da una prenotazione carnet.
+            // The COMPLETATA check applies to both the phone-booking and the carnet clause. A
+            // null Costo fails "== 0". Flag values are compared case-sensitively.
+            if (FlgStato != "COMPLETATA" &&  // Condizione base, prenotazioni completate non possono essere modificate.
+                ((VariabiliGlobali.ConfigurazioneApp.PermettiAnnullaPrenotazioneTelefonicaUtente && FlgTelefonica == "S" && FlgPagata == "N") || // Se questa prenotazione davvero è una prenotazione telefonica e non è stata ancora pagata.
+                (VariabiliGlobali.ConfigurazioneApp.PermettiAnnullaPrenotazioneDaCarnetUtente && (IdPrenotazioneRiferimento != null && IdPrenotazioneRiferimento > 0) && Costo == 0))) // Infine se questa prenotazione è stata ottenuta da una prenotazione carnet.
             {
                 // DataViaggio is compared with midnight today including its time part. With the
                 // parameter true, a trip today qualifies. With false, only later dates qualify.

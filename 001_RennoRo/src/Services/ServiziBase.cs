@@ -141,7 +141,7 @@ namespace RennoRo.Services
         }
 
         /// <summary>
-        /// Item1 false: the seat was free and is now the booking's. Item2: the seats of the run
+        /// Item1 true: the seat was free and is now the booking's. Item2: the seats of the run
         /// that other bookings hold.
         /// </summary>
         public Task<Tuple<bool, List<int>>> ControlloPostoLibero(int idPrenotazione, int numeroPosto)

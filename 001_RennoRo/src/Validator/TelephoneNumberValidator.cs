@@ -33,7 +33,7 @@ namespace RennoRo.Validator
         {
             // This runs on every keystroke. A match that exceeds 250 ms throws
             // RegexMatchTimeoutException and does not return false.
-            IsValid = Regex.IsMatch(e.NewTextValue, telephoneNumberRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
+            IsValid = e.NewTextValue != null && Regex.IsMatch(e.NewTextValue, telephoneNumberRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
 
             ((Entry)sender).TextColor = IsValid ? Color.Default : Color.Red;
         }

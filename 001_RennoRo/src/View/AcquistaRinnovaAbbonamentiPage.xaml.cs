@@ -161,10 +161,10 @@ namespace RennoRo.View
 
                 DateTime dataInizioValiditaSelezionata = DateTime.Today;
 
-                // TryParse uses the current culture and must read back the dd/MM/yyyy text set in
-                // the DateSelected handler. If the text is null or unparseable, the picker keeps
-                // its previous date.
-                if (entryDataInizioValidita.Text != null && DateTime.TryParse(entryDataInizioValidita.Text, out dataInizioValiditaSelezionata))
+                // TryParseExact reads back the dd/MM/yyyy text set in the DateSelected handler,
+                // with '/' whatever the culture. If the text is null or unparseable, the picker
+                // keeps its previous date.
+                if (entryDataInizioValidita.Text != null && DateTime.TryParseExact(entryDataInizioValidita.Text, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dataInizioValiditaSelezionata))
                 {
                     pickerDataInizioValidita.Date = dataInizioValiditaSelezionata;
                 }
@@ -183,9 +183,9 @@ namespace RennoRo.View
         {
             try
             {
-                // Keep this format in step with the TryParse above, which reads the value back
-                // when the entry is focused again.
-                ViewModel.DatiAcquistoRinnovo.DataInizioValidita = e.NewDate.ToString("dd/MM/yyyy");
+                // Keep this format in step with the TryParseExact above, which reads the value
+                // back when the entry is focused again.
+                ViewModel.DatiAcquistoRinnovo.DataInizioValidita = e.NewDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 // The end date is derived from the start date, so it is recalculated on every new
                 // selection.
                 await ViewModel.CalcolaFineValidita();

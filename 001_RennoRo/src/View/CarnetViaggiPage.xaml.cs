@@ -49,7 +49,7 @@ namespace RennoRo.View
 
             VariabiliGlobali.DatiRicercaImpostati = false;
 
-            VariabiliGlobali.CarnetViaggiViewModelGlobal.DataInizioValidita = DateTime.Now.ToString("dd/MM/yyyy");
+            VariabiliGlobali.CarnetViaggiViewModelGlobal.DataInizioValidita = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             //Apertura pagine di ricerca dei Nodi e delle Linee
 
@@ -103,9 +103,9 @@ namespace RennoRo.View
                 thisEntry.Unfocus();
 
                 DateTime data = DateTime.Today;
-                // Opens the hidden picker on the date already shown; if parsing fails, the picker
-                // keeps its previous date.
-                if (entryDataInizioValidita.Text != null && DateTime.TryParse(entryDataInizioValidita.Text, out data))
+                // Opens the hidden picker on the date already shown, read as dd/MM/yyyy whatever
+                // the culture; if parsing fails, the picker keeps its previous date.
+                if (entryDataInizioValidita.Text != null && DateTime.TryParseExact(entryDataInizioValidita.Text, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out data))
                     pickerDataInizioValidita.Date = data;
 
                 // Focusing the hidden DatePicker opens the platform date dialog.
@@ -123,7 +123,7 @@ namespace RennoRo.View
             {
                 // Same "dd/MM/yyyy" text format used in Load and parsed back when the entry is
                 // focused.
-                ViewModel.DataInizioValidita = e.NewDate.ToString("dd/MM/yyyy");
+                ViewModel.DataInizioValidita = e.NewDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {

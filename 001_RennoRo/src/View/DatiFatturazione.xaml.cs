@@ -156,6 +156,10 @@ namespace RennoRo.View
                             else
                             {
                                 pickerSceltaTipoAzienda.SelectedIndex = 0;
+                                // The flag is already false here, so OnSceltaTipoAzienda leaves
+                                // the company form; it goes unless Privato has just built its own.
+                                if (!switchRichiediFatturaPrivati.IsToggled)
+                                    StackDatiFatturazione.Children.Clear();
                             }
                             pickerSceltaTipoAzienda.IsEnabled = switchRichiediFatturaAzienda.IsToggled;
                         };

@@ -311,7 +311,7 @@ namespace RennoRo.View
                             {
                                 stackPrenotazione.Children.Add(txtEmail);
                             }
-                            stackPrenotazione.Children.Add(boxViewt);
+                            stackPrenotazione.Children.Add(new BoxView { Color = boxViewt.Color, HeightRequest = 2 });
                             stackDatiPrenotazioni.Children.Add(stackPrenotazione);
                         }
                     }

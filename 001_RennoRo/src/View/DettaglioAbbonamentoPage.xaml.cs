@@ -112,8 +112,16 @@ namespace RennoRo.View
 
                     urlPaginaRistampaViaggio = await ViewModel.RecuperaPaginaRistampaViaggio();
 
+                    // The posted call runs after this catch is left, so it shows its own alert.
                     Device.BeginInvokeOnMainThread(async () => {
-                        await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio), BrowserLaunchMode.SystemPreferred);
+                        try
+                        {
+                            await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio), BrowserLaunchMode.SystemPreferred);
+                        }
+                        catch (Exception ex)
+                        {
+                            await DisplayAlert("Attenzione!", ex.Message, "OK");
+                        }
                     });
                 }
             }

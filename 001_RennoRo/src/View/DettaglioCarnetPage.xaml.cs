@@ -88,7 +88,16 @@ namespace RennoRo.View
                             TitleMode = BrowserTitleMode.Hide,
                         };
 
-                        await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio), options);
+                        // The posted call runs after the catch below is left, so it shows its
+                        // own alert.
+                        try
+                        {
+                            await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio), options);
+                        }
+                        catch (Exception ex)
+                        {
+                            await DisplayAlert("Attenzione!", ex.Message, "OK");
+                        }
                     });
                 }
             }

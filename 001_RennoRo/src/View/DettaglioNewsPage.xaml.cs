@@ -52,9 +52,9 @@ namespace RennoRo.View
             {
                 await Browser.OpenAsync(e.Url, BrowserLaunchMode.SystemPreferred);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                await DisplayAlert("Attenzione!", ex.Message, "OK");
             }
         }
 

@@ -576,14 +576,22 @@ namespace RennoRo.View
                     urlPaginaRistampaViaggio = await ViewModel.RecuperaPaginaRistampaViaggio();
 
                     //DEVICE.InvokeOnMainTicket usato solo per srotolare la finestra di Loading
+                    // The posted call runs after this catch is left, so it shows its own alert.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio),
-                        new BrowserLaunchOptions
+                        try
                         {
-                            LaunchMode = BrowserLaunchMode.SystemPreferred,
-                            TitleMode = BrowserTitleMode.Show
-                        });
+                            await Browser.OpenAsync(new Uri(urlPaginaRistampaViaggio),
+                            new BrowserLaunchOptions
+                            {
+                                LaunchMode = BrowserLaunchMode.SystemPreferred,
+                                TitleMode = BrowserTitleMode.Show
+                            });
+                        }
+                        catch (Exception ex)
+                        {
+                            await DisplayAlert("Attenzione!", ex.Message, "OK");
+                        }
                     });
                 }
             }
@@ -631,6 +639,8 @@ namespace RennoRo.View
                         .FirstOrDefault();
                     if (prenotazioneCollegata2 != null)
                     {
+                        // A copy, so the history entry shared with other pages keeps its own data.
+                        prenotazioneCollegata = JsonConvert.DeserializeObject<MyPrenotazione>(JsonConvert.SerializeObject(prenotazioneCollegata));
                         prenotazioneCollegata.nodo = prenotazioneCollegata2.nodo;
                         prenotazioneCollegata.OraArrivo = prenotazioneCollegata2.OraArrivo;
                     }

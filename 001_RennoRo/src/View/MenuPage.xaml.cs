@@ -62,10 +62,9 @@ namespace RennoRo.View
                     // Read the preferred line before the table is cleared so the preference can
                     // carry over to the rebuilt list.
                     var oLineaPref = App.db.GetTipoLinee()?.FirstOrDefault(l => l.Preferita);
-                    App.db.CancellaTipoLinee();
                     // Entries look like "ID:Desc" joined by ';', so "3:Urbano;7:Extra" yields IDs
                     // 3 and 7. A non-numeric ID makes Convert throw, which ends in the alert and
-                    // the app closing.
+                    // the app closing with the stored lines kept.
                     string[] LineSplit = VariabiliGlobali.ConfigurazioneApp.CodificaLinee.Split(';');
                     foreach (var Riga in LineSplit)
                     {
@@ -87,12 +86,13 @@ namespace RennoRo.View
                         if (lLstLinee.FirstOrDefault(l => l.Preferita) == null)
                             lLstLinee[0].Preferita = true;
                     }
+                    App.db.CancellaTipoLinee();
                     App.db.SalvaTipoLinee(lLstLinee);
                 }
 
-                // When CodificaLinee is null the stored lines stay untouched, but this still sets
-                // lineaPreferita to null.
-                VariabiliGlobali.lineaPreferita = lLstLinee.FirstOrDefault(l => l.Preferita);
+                // When CodificaLinee is null the stored lines stay untouched, and the preferred one
+                // is read from them.
+                VariabiliGlobali.lineaPreferita = (VariabiliGlobali.ConfigurazioneApp.CodificaLinee != null ? lLstLinee : App.db.GetTipoLinee())?.FirstOrDefault(l => l.Preferita);
 
                 var menuItems = Funzioni.ReturnListaVociMenu();
                 ListViewMenu.ItemsSource = menuItems.OrderBy(mi => mi.Ordine).ToList();
@@ -105,7 +105,7 @@ namespace RennoRo.View
             }
             finally
             {
-                oService.Dispose();
+                oService?.Dispose();
             }
         }
 

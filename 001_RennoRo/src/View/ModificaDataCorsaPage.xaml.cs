@@ -48,7 +48,9 @@ namespace RennoRo.View
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            // Paired with the removal in OnDisappearing.
+            // Paired with the removal in OnDisappearing. Day swipes and the outbound choice call
+            // this again, so any earlier subscription is removed first.
+            ListViewCorse.ItemSelected -= OnItemSelected;
             ListViewCorse.ItemSelected += OnItemSelected;
 
             // The load runs only while this flag is set. Coming back from a popup or another page
@@ -81,8 +83,8 @@ namespace RennoRo.View
                     // The return date must not precede the outbound date. When the chosen outbound
                     // day is later than the current return day, the latest allowed return date is
                     // fetched again and the return day is moved to the first bookable date between
-                    // the outbound day and that limit. If no date falls in that range,
-                    // FirstOrDefault leaves DateTime.MinValue.
+                    // the outbound day and that limit. If no date falls in that range, the return
+                    // takes the outbound day. A failed check closes the page and loads nothing.
                     if (VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio > VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaRitorno.DataViaggio)
                     {
                         DatiRicerca dr = new DatiRicerca();
@@ -116,11 +118,12 @@ namespace RennoRo.View
                         {
                             await DisplayAlert("Attenzione!", ex.Message, "OK");
                             await Navigation.PopAsync();
+                            return;
                         }
 
                         DateTime dateDefault = VariabiliGlobali.RicercaViaggioViewModelGlobal.ListaDatePrenotabiliRitorno.Where(date => date >= VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio && date <= VariabiliGlobali.RicercaViaggioViewModelGlobal.MaxDataRitorno).FirstOrDefault();
 
-                        VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaRitorno.DataViaggio = dateDefault;
+                        VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaRitorno.DataViaggio = dateDefault == DateTime.MinValue ? VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio : dateDefault;
                     }
 
                     var datepicker = VariabiliGlobali.RicercaViaggioViewModelGlobal.ListaDatePrenotabiliRitorno.Where(date => date >= VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio && date <= VariabiliGlobali.RicercaViaggioViewModelGlobal.MaxDataRitorno).ToList();
@@ -401,7 +404,17 @@ namespace RennoRo.View
                         oDatiRicerca.IsRitorno = TipoViaggioDaScegliere == TipoViaggio.Ritorno;
                         oDatiRicerca.ARLibero = false;
 
-                        await VariabiliGlobali.CarrelloViewModelGlobal.AddCarrello(oDatiRicerca, oElencoCorse);
+                        try
+                        {
+                            await VariabiliGlobali.CarrelloViewModelGlobal.AddCarrello(oDatiRicerca, oElencoCorse);
+                        }
+                        catch
+                        {
+                            // Only the run just added is removed, so a retry does not add it
+                            // twice. The rethrow reaches the alert below.
+                            oElencoCorse.Remove(oMyCorsa);
+                            throw;
+                        }
 
                         // The cart page is pushed before this page is removed. Going back from the
                         // cart then skips this selection page.
@@ -467,9 +480,9 @@ namespace RennoRo.View
             {
                 if (TipoViaggioDaScegliere == TipoViaggio.Andata)
                 {
-                    // Picks the nearest bookable date strictly before the current one. A right
-                    // swipe moves back a day.
-                    DateTime dt = VariabiliGlobali.RicercaViaggioViewModelGlobal.ListaDatePrenotabiliAndata.OrderByDescending(d => d).Where(d => d < VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio).FirstOrDefault();
+                    // Picks the nearest bookable date strictly before the current one, not in the
+                    // past. A right swipe moves back a day.
+                    DateTime dt = VariabiliGlobali.RicercaViaggioViewModelGlobal.ListaDatePrenotabiliAndata.OrderByDescending(d => d).Where(d => d < VariabiliGlobali.RicercaViaggioViewModelGlobal.CorsaAndata.DataViaggio && d >= DateTime.Today).FirstOrDefault();
 
                     // DateTime.MinValue is what FirstOrDefault gives when no earlier date exists.
                     if (dt != DateTime.MinValue)

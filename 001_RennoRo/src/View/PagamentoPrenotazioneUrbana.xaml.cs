@@ -49,14 +49,14 @@ namespace RennoRo.View
 
 				string jsonRestituito = JsonConvert.SerializeObject (VariabiliGlobali.datiPrenotazione);
 				string jsonEncodedString = System.Net.WebUtility.UrlEncode (jsonRestituito);
-				// RestUrl takes two placeholders, the azienda path and the action. The query
-				// values are appended as they are. The comma in costo becomes a dot, e.g. "12,50"
-				// becomes "12.50", whatever the device culture.
+				// RestUrl takes two placeholders, the azienda path and the action. The email is
+				// URL-encoded, so a '+' or '&' in it reaches the server as written. The comma in
+				// costo becomes a dot, e.g. "12,50" becomes "12.50", whatever the device culture.
 				string UrlPerAcquisto = string.Format (VariabiliGlobali.RestUrl,
 													VariabiliGlobali.azienda + "/Payment",
 													"AcquistaViaggioTest")
 													+ "?guidWeb=" + VariabiliGlobali.datiPrenotazione.GuidWeb
-													+ "&emailPrenotato=" + VariabiliGlobali.datiPrenotazione.Prenotato.Email
+													+ "&emailPrenotato=" + System.Net.WebUtility.UrlEncode (VariabiliGlobali.datiPrenotazione.Prenotato.Email)
 													+ "&costo=" + VariabiliGlobali.datiPrenotazione.Titolo.Costo.ToString ().Replace (",", ".");
 
 				webView.Source = UrlPerAcquisto;

@@ -63,9 +63,9 @@ namespace RennoRo.View
                     await VariabiliGlobali.CarnetViaggiViewModelGlobal.RecuperaListalinee();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Attenzione!", ex.Message, "OK");
             }
             finally
             {

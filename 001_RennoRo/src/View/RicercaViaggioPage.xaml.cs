@@ -374,15 +374,19 @@ namespace RennoRo.View
                             await this.ViewModel.RecuperaListaTitoliAcquistabili();
                         } else {
                             await this.ViewModel.RecuperaListaTitoliAcquistabili();
-                            // When switching back to one-way, the return trip is reset.
+                            // When switching back to one-way, the return trip and its dates are
+                            // reset, so switching on again loads the dates of the route shown.
                             this.ViewModel.CorsaRitorno.Init();
+                            this.ViewModel.ListaDatePrenotabiliRitorno = null;
                         }
                     }
                 }
             } catch (Exception ex) {
-                // Setting IsToggled raises Toggled again, so this revert runs the handler a second
-                // time with the opposite value and reloads the titles for the restored state.
+                // The handler is off while the switch is set back, so a reload that fails again
+                // cannot flip it once more; the titles of the restored state were never replaced.
+                this.switchAndataERitorno.Toggled -= this.OnToggledAndataRitorno;
                 this.switchAndataERitorno.IsToggled = !valueSwitch;
+                this.switchAndataERitorno.Toggled += this.OnToggledAndataRitorno;
                 await base.DisplayAlert("Attenzione!", ex.Message, "OK");
             } finally {
                 base.IsBusy = false;
@@ -401,6 +405,8 @@ namespace RennoRo.View
                 await PopupNavigation.Instance.PushAsync(new PopupScegliAbbonamento(), true);
             } catch (Exception ex) {
                 await base.DisplayAlert("Attenzione!", ex.Message, "OK");
+            } finally {
+                base.IsBusy = false;
             }
         }
 

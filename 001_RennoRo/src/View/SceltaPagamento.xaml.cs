@@ -66,8 +66,8 @@ namespace RennoRo.View
             {
                 _Contatore++;
                 // The first configured entry is preselected, so the order in
-                // StringModalitaPagamento decides the default. This happens even when that entry's
-                // tile is not added below.
+                // StringModalitaPagamento decides the default. When that entry's tile is not added
+                // below, the next entry takes its place.
                 if (_Contatore == 1)
                 {
                     ViewModel.TipologiaPagamento = _scelta.ToLower();
@@ -186,6 +186,11 @@ namespace RennoRo.View
 
                             _LayoutPaga.Children.Add(_LayoutContentScelta);
                             StackSceltaPagamento.Children.Add(_LayoutPaga);
+                        }
+                        else if (_Contatore == 1)
+                        {
+                            _Contatore = 0;
+                            ViewModel.TipologiaPagamento = "";
                         }
                         break;
                 }

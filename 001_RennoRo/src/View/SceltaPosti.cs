@@ -431,14 +431,14 @@ namespace RennoRo.View
                                     }
                                     if (oPostoDaSpostare != null)
                                     {
-                                        // The first item being false is what triggers the local
-                                        // move: the clicked seat becomes the held green seat and
-                                        // takes over the reservation, and the old seat turns white
-                                        // and free.
+                                        // The first item being true (the server made the
+                                        // substitution) triggers the local move: the clicked seat
+                                        // becomes the held green seat and takes over the
+                                        // reservation, and the old seat turns white and free.
                                         var oRisultato = await oServiziService.ControlloPostoLibero(oPostoDaSpostare.PrenotazioneCollegata.Id, Convert.ToInt32(oPostoCliccato.Numero));
                                         bool bSostituzioneEffetuata = oRisultato.Item1;
                                         List<int> listaPostiOccupati = oRisultato.Item2;
-                                        if (bSostituzioneEffetuata == false)
+                                        if (bSostituzioneEffetuata)
                                         {
                                             oPostoCliccato.Colore = Color.ForestGreen;
                                             oPostoCliccato.Stato = MyPostoAutobus.eStatoPosto.Selezionato;

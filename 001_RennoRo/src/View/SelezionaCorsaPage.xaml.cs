@@ -170,12 +170,13 @@ namespace RennoRo.View
                 // An outbound date after the return date moves the return to the first bookable
                 // return day in [outbound date, MaxDataRitorno]. For example, outbound on the
                 // 10th, return on the 8th, bookable returns 9, 11 and 12, max the 11th: the return
-                // becomes the 11th. With no match FirstOrDefault yields DateTime.MinValue.
+                // becomes the 11th. With no match the return takes the outbound date, not
+                // FirstOrDefault's DateTime.MinValue.
                 if (ViewModel.CorsaAndata.DataViaggio > ViewModel.CorsaRitorno.DataViaggio)
                 {
                     DateTime oData = ViewModel.ListaDatePrenotabiliRitorno.FirstOrDefault(date => date >= ViewModel.CorsaAndata.DataViaggio && date <= ViewModel.MaxDataRitorno);
 
-                    ViewModel.CorsaRitorno.DataViaggio = oData;
+                    ViewModel.CorsaRitorno.DataViaggio = oData == DateTime.MinValue ? ViewModel.CorsaAndata.DataViaggio : oData;
                 }
 
                 // Recupero la lista delle date di selezione
@@ -549,9 +550,9 @@ namespace RennoRo.View
                     // ----- Aggiorno la prenotazione effettata
                     using (UserDialogs.Instance.Loading("Sto modificando la prenotazione..."))
                     {
-                        // The outbound date is sent whichever leg is being changed. In a custom
-                        // format "/" becomes the current culture's date separator.
-                        var dataViaggio = this.ViewModel.CorsaAndata.DataViaggio.ToString("dd/MM/yyyy");
+                        // The outbound date is sent whichever leg is being changed, as dd/MM/yyyy
+                        // with '/' whatever the culture.
+                        var dataViaggio = this.ViewModel.CorsaAndata.DataViaggio.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                         await services.AggiornaPrenotazione(
                                 VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato.Id,
@@ -639,9 +640,9 @@ namespace RennoRo.View
                 if (TipoViaggioDaScegliere == TipoViaggio.Andata)
                 {
                     // Picks the latest bookable date strictly before the current one. For example,
-                    // bookable 3, 5 and 8 with the current date on the 8th gives the 5th.
-                    // DateTime.MinValue means there is none.
-                    var dataDaSelezionare = ViewModel.ListaDatePrenotabiliAndata.OrderByDescending(d => d).Where(d => d < ViewModel.CorsaAndata.DataViaggio).FirstOrDefault();
+                    // bookable 3, 5 and 8 with the current date on the 8th gives the 5th. Past
+                    // days are skipped. DateTime.MinValue means there is none.
+                    var dataDaSelezionare = ViewModel.ListaDatePrenotabiliAndata.OrderByDescending(d => d).Where(d => d < ViewModel.CorsaAndata.DataViaggio && d >= DateTime.Today).FirstOrDefault();
                     if (dataDaSelezionare != DateTime.MinValue)
                     {
                         ViewModel.CorsaAndata.DataViaggio = dataDaSelezionare;

@@ -179,9 +179,9 @@ namespace RennoRo.View
                 label.TextColor = coloreGiornoDisabilitato;
                 for (int i = 0; i < ViewModel.ListaDateSelezionabili.Count; i++)
                 {
-                    // The "yyyy/M/d" format has no leading zeros, so it matches the unpadded text
-                    // built in dataCorrente (for example 2024/3/5).
-                    if (ViewModel.ListaDateSelezionabili[i].ToString("yyyy/M/d") == dataCorrente)
+                    // The "yyyy/M/d" format has no leading zeros and keeps '/' in any culture, so it
+                    // matches the unpadded text built in dataCorrente (for example 2024/3/5).
+                    if (ViewModel.ListaDateSelezionabili[i].ToString("yyyy/M/d", System.Globalization.CultureInfo.InvariantCulture) == dataCorrente)
                     {
                         label.TextColor = coloreGiornoAbilitato;
                         // Setting i to Count ends the loop at the first match.

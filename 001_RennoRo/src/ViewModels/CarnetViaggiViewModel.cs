@@ -255,8 +255,10 @@ namespace RennoRo.ViewModels
                 {
                     // Recupera la data di partenza impostata in homepage
                     // La data è in formato "dd/mm/yyyy"
-                    DateTime dataPartenzaCarnet = System.DateTime.Now;
-                    System.DateTime.TryParseExact(this.DataInizioValidita, "dd/MM/yyyy", new CultureInfo("it-IT"), DateTimeStyles.None, out dataPartenzaCarnet);
+                    // A text that does not parse leaves today, not the minimum date.
+                    DateTime dataPartenzaCarnet;
+                    if (!System.DateTime.TryParseExact(this.DataInizioValidita, "dd/MM/yyyy", new CultureInfo("it-IT"), DateTimeStyles.None, out dataPartenzaCarnet))
+                        dataPartenzaCarnet = System.DateTime.Now;
 
                     // The result depends on the departure, arrival and line ids and on
                     // DataInizioValidita read day first as dd/MM/yyyy. All of these must be set

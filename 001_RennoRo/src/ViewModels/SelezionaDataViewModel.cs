@@ -128,9 +128,9 @@ namespace RennoRo.ViewModels
             string dataPrenotazione = AnnoSelezionato.ToString() + "/" + MeseSelezionato.ToString() + "/" + GiornoSelezionato.ToString();
             for (int i = 0; i < _ListaDateSelezionabili.Count; i++)
             {
-                // Both sides use the year/M/d form without leading zeros, so any time of day in
-                // list entries is ignored here.
-                if (_ListaDateSelezionabili[i].ToString("yyyy/M/d") == dataPrenotazione)
+                // Both sides use the year/M/d form without leading zeros, with '/' whatever the
+                // culture, so any time of day in list entries is ignored here.
+                if (_ListaDateSelezionabili[i].ToString("yyyy/M/d", System.Globalization.CultureInfo.InvariantCulture) == dataPrenotazione)
                 {
                     IsVisible = true;
                     // Ends the loop after the first match.
@@ -166,8 +166,7 @@ namespace RennoRo.ViewModels
 
         /// <summary>
         /// The date list is kept by reference. Fields are assigned directly, bypassing the setters,
-        /// so the day list has the current month's length and no booking colours until month or
-        /// year changes.
+        /// and the day list is then built for the preselected month with its booking colours.
         /// </summary>
         public SelezionaDataViewModel(List<DateTime> listaDateSelezionabili, DateTime minDate)
         {
@@ -217,6 +216,7 @@ namespace RennoRo.ViewModels
             _GiornoSelezionato = dataDaInserire.Day;
             _MeseSelezionato = dataDaInserire.Month;
             _AnnoSelezionato = dataDaInserire.Year;
+            AggiornaListaGiorni();
 
             #endregion
         }

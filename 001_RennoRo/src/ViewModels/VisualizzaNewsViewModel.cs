@@ -72,12 +72,20 @@ namespace RennoRo.ViewModels
                 {
                     IsRefreshing = true;
                     // The fetch is queued on the main thread. The loading dialog stays up until
-                    // RecuperaListaNews completes.
+                    // RecuperaListaNews completes; nothing awaits the queued call, so a failure
+                    // is shown here.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        using (UserDialogs.Instance.Loading("Recupero news in corso...", null, null, true))
+                        try
                         {
-                            await RecuperaListaNews();
+                            using (UserDialogs.Instance.Loading("Recupero news in corso...", null, null, true))
+                            {
+                                await RecuperaListaNews();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            await UserDialogs.Instance.AlertAsync(ex.Message, "Attenzione!", "OK");
                         }
                     });
 

@@ -33,7 +33,7 @@ namespace RennoRo.View.Popup
             // An unset date is either DateTime.MinValue or 1900/01/01. If either end is unset,
             // both are reset to the last seven days: when today is the 10th, the range becomes the
             // 3rd to the 10th. Dates that are already set are kept across openings.
-            if (ViewModel.DataRicercaViaggiDa == DateTime.MinValue || ViewModel.DataRicercaViaggiDa.ToString("yyyy/MM/dd") == "1900/01/01" ||  ViewModel.DataRicercaViaggiA == DateTime.MinValue || ViewModel.DataRicercaViaggiA.ToString("yyyy/MM/dd") == "1900/01/01")
+            if (ViewModel.DataRicercaViaggiDa == DateTime.MinValue || ViewModel.DataRicercaViaggiDa.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture) == "1900/01/01" ||  ViewModel.DataRicercaViaggiA == DateTime.MinValue || ViewModel.DataRicercaViaggiA.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture) == "1900/01/01")
             {
                 ViewModel.DataRicercaViaggiDa = DateTime.Today.AddDays(-7);
                 ViewModel.DataRicercaViaggiA = DateTime.Today;

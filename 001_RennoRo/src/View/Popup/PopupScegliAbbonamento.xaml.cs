@@ -139,6 +139,8 @@ namespace RennoRo.View.Popup
                                 listaDate = listaDate.Where(l => (int)l.DayOfWeek != 0).ToList();
                         }
                     }
+                    if (listaDate.Count == 0)
+                        throw new Exception("Impossibile utilizzare l'abbonamento selezionato (Date)");
                     
 
                     // This is the same instance as ViewModel, so the popup's binding context sees

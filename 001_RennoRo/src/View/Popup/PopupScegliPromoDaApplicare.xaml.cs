@@ -109,7 +109,7 @@ namespace RennoRo.View.Popup
                             oIter.IdPromozione = oPromoSelezionata.Id;
                             oIter.promozioneCollegata = oPromoSelezionata;
                             oIter.ImportoSconto = oPromoSelezionata.scontoPromozione;
-                            importoScontoPrenotazioni = importoScontoPrenotazioni + (oIter.Costo.Value - oPromoSelezionata.scontoPromozione);
+                            importoScontoPrenotazioni = importoScontoPrenotazioni + oPromoSelezionata.scontoPromozione;
                         }
                         oDatiCarrello.CostoTotale = oDatiCarrello.CostoTotale - importoScontoPrenotazioni;
                         await VariabiliGlobali.CarrelloViewModelGlobal.RielaboraCarrello();
