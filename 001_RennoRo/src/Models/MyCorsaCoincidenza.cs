@@ -147,7 +147,6 @@ namespace RennoRo.Models
         {
             get
             {
-                string temp = string.Empty;
                 // Joins A's origin and B's destination. A null description becomes an empty
                 // string.
                 return CorsaA.DescNodoOrigine + " - " + CorsaB.DescNodoDestinazione;
@@ -158,7 +157,6 @@ namespace RennoRo.Models
         {
             get
             {
-                string temp = string.Empty;
                 return CorsaA.DescNodoOrigine + " - " + CorsaA.OraP.ToString(@"hh\:mm");
             }
         }
@@ -167,7 +165,6 @@ namespace RennoRo.Models
         {
             get
             {
-                string temp = string.Empty;
                 return CorsaA.DescNodoDestinazione + " - " + CorsaA.OraA.ToString(@"hh\:mm");
             }
         }
@@ -176,7 +173,6 @@ namespace RennoRo.Models
         {
             get
             {
-                string temp = string.Empty;
                 return CorsaB.DescNodoOrigine + " - " + CorsaB.OraP.ToString(@"hh\:mm");
             }
         }
@@ -185,7 +181,6 @@ namespace RennoRo.Models
         {
             get
             {
-                string temp = string.Empty;
                 return CorsaB.DescNodoDestinazione + " - " + CorsaB.OraA.ToString(@"hh\:mm");
             }
         }

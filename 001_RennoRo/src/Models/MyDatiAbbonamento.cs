@@ -37,8 +37,7 @@ namespace RennoRo.Models
             get
             {
                 string val = "";
-                char[] myChar = new char[7];
-                myChar = GiorniEsclusi.ToCharArray();
+                char[] myChar = GiorniEsclusi.ToCharArray();
                 for (int i = 0; i < GiorniEsclusi.Trim().Length; i++)
                 {
                     if (myChar[i] == '1')

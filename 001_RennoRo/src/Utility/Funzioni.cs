@@ -286,9 +286,8 @@ namespace RennoRo.Utility
             }
             else
             {
-                // App.root must be a FlyoutPage, or the cast throws. The pop acts on the
-                // navigation stack of its Detail page.
-                await ((FlyoutPage)App.root).Detail.Navigation.PopAsync();
+                // The pop acts on the navigation stack of App.root's Detail page.
+                await App.root.Detail.Navigation.PopAsync();
             }
         }
     }

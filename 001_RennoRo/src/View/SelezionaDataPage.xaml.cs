@@ -116,8 +116,6 @@ namespace RennoRo.View
 
         private void OnCliccatoConferma(object sender, EventArgs e)
         {
-            var dataImpostata = DateTime.Parse(ViewModel.AnnoSelezionato.ToString() + "/" + ViewModel.MeseSelezionato.ToString() + "/" + ViewModel.GiornoSelezionato.ToString());
-
             switch (TipoDataDaImpostare)
             {
                 case TipoData.Andata:

@@ -60,7 +60,7 @@ namespace RennoRo.ViewModels
                         // The same command serves every purchase step. The page on top of the
                         // detail stack decides which step runs. With an empty stack nothing
                         // happens.
-                        Page currentPage = (App.root as FlyoutPage).Detail.Navigation.NavigationStack.LastOrDefault();
+                        Page currentPage = App.root.Detail.Navigation.NavigationStack.LastOrDefault();
                         //su currentPage effettuo il controllo per la pagina da visualizzare: DatiPasseggeri o DatiFatturazione
 
                         if (currentPage != null)
@@ -93,7 +93,7 @@ namespace RennoRo.ViewModels
                                             // payment logic below.
                                             if ((VariabiliGlobali.ConfigurazioneApp.TestAccount == "") || (VariabiliGlobali.ConfigurazioneApp.TestAccount.Split(';').Contains(VariabiliGlobali.MyPrenotatoViewModelGlobal.Email)))
                                             {
-                                                await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new DatiFatturazione());
+                                                await App.root.Detail.Navigation.PushAsync(new DatiFatturazione());
                                                 return;
                                             }
                                         }
@@ -102,7 +102,7 @@ namespace RennoRo.ViewModels
                                         {
                                             if (VariabiliGlobali.ConfigurazioneApp.AbilitaPrePaginaPagamento)
                                             {
-                                                await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new SceltaPagamento());
+                                                await App.root.Detail.Navigation.PushAsync(new SceltaPagamento());
                                                 return;
                                             }
                                         }
@@ -113,13 +113,13 @@ namespace RennoRo.ViewModels
                                             // means it returned none, so seat choice is skipped.
                                             if ((await SalvaDatiAcquisto(ListaDatiCarrello, VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato, TipologiaPagamento, DatiRichiestaFatturazione)))
                                             {
-                                                await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new SceltaPosti());
+                                                await App.root.Detail.Navigation.PushAsync(new SceltaPosti());
                                                 return;
                                             }
                                             else
                                             {
                                                 //Il viaggio prenotato ?? gratuito: completo l'acquisto
-                                                await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new Pagamento());
+                                                await App.root.Detail.Navigation.PushAsync(new Pagamento());
                                                 return;
                                             }
                                         }
@@ -182,7 +182,7 @@ namespace RennoRo.ViewModels
                                 // cart is sent.
                                 if (VariabiliGlobali.ConfigurazioneApp.AbilitaPrePaginaPagamento)
                                 {
-                                    await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new SceltaPagamento());
+                                    await App.root.Detail.Navigation.PushAsync(new SceltaPagamento());
                                     return;
                                 }
                                 else
@@ -191,13 +191,13 @@ namespace RennoRo.ViewModels
                                     {
                                         if ((await SalvaDatiAcquisto(ListaDatiCarrello, VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato, TipologiaPagamento, DatiRichiestaFatturazione)))
                                         {
-                                            await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new SceltaPosti());
+                                            await App.root.Detail.Navigation.PushAsync(new SceltaPosti());
                                             return;
                                         }
                                         else
                                         {
                                             //Il viaggio prenotato ?? gratuito: completo l'acquisto
-                                            await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new Pagamento());
+                                            await App.root.Detail.Navigation.PushAsync(new Pagamento());
                                             return;
                                         }
                                     }
@@ -209,13 +209,13 @@ namespace RennoRo.ViewModels
                                 {
                                     if ((await SalvaDatiAcquisto(ListaDatiCarrello, VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato, TipologiaPagamento, DatiRichiestaFatturazione)))
                                     {
-                                        await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new SceltaPosti());
+                                        await App.root.Detail.Navigation.PushAsync(new SceltaPosti());
                                         return;
                                     }
                                     else
                                     {
                                         //Il viaggio prenotato ?? gratuito: completo l'acquisto
-                                        await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new Pagamento());
+                                        await App.root.Detail.Navigation.PushAsync(new Pagamento());
                                         return;
                                     }
                                 }
@@ -223,7 +223,7 @@ namespace RennoRo.ViewModels
                             else if (currentPage is SceltaPosti)
                             {
                                 // The seat step only moves on to payment. Nothing is saved here.
-                                await (App.root as FlyoutPage).Detail.Navigation.PushAsync(new Pagamento());
+                                await App.root.Detail.Navigation.PushAsync(new Pagamento());
                             }
                         }
 
@@ -242,7 +242,7 @@ namespace RennoRo.ViewModels
             {
                 return new Command(async () =>
                 {
-                    await (App.root as FlyoutPage).Detail.Navigation.PopAsync();
+                    await App.root.Detail.Navigation.PopAsync();
                 });
             }
         }

@@ -154,7 +154,6 @@ namespace RennoRo.ViewModels
             }
 
             //Dati in comune
-            MyRichiestaFatturazioneTitoli objRichiestaFatturazioneTitoli = new MyRichiestaFatturazioneTitoli();
             // Members are written into the existing instance, so the RichiestaFatturazione setter
             // never fires here. The single notification at the end refreshes the bindings.
             RichiestaFatturazione.IdPrenotato = VariabiliGlobali.MyPrenotatoViewModelGlobal.MyPrenotato.Id;

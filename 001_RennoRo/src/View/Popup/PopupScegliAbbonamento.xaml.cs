@@ -136,7 +136,7 @@ namespace RennoRo.View.Popup
                             if (i < 6)
                                 listaDate = listaDate.Where(l => ((int)l.DayOfWeek) != (i+1)).ToList();
                             else
-                                listaDate = listaDate.Where(l => (int)l.DayOfWeek != 0).ToList();
+                                listaDate = listaDate.Where(l => l.DayOfWeek != DayOfWeek.Sunday).ToList();
                         }
                     }
                     if (listaDate.Count == 0)
