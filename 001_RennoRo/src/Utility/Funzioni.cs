@@ -1,4 +1,5 @@
 using RennoRo.Base;
+using RennoRo.Fonts;
 using RennoRo.Models;
 using RennoRo.View;
 using Rg.Plugins.Popup.Services;
@@ -46,7 +47,7 @@ namespace RennoRo.Utility
                         // hold Color values, or the cast throws. They are stored as hex strings.
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf145",
+                            IconImage = IconConstants.Ticket,
                             PageType = PageType.RicercaViaggio,
                             SistemType = typeof(RicercaViaggioPage),
                             Row = 0, Column = 0,
@@ -57,7 +58,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf02c",
+                            IconImage = IconConstants.Login,
                             PageType = PageType.Login,
                             SistemType = typeof(LoginPage),
                             Row = 0, Column = 1,
@@ -68,7 +69,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf2be",
+                            IconImage = IconConstants.User,
                             PageType = PageType.AreaUtente,
                             SistemType = typeof(AreaUtentePage),
                             Row = 1, Column = 0,
@@ -79,7 +80,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf1ea",
+                            IconImage = IconConstants.News,
                             PageType = PageType.News,
                             SistemType = typeof(VisualizzaNewsPage),
                             Row = 1, Column = 1,
@@ -95,7 +96,7 @@ namespace RennoRo.Utility
                     case "zaldabexmobile":
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf145",
+                            IconImage = IconConstants.Ticket,
                             PageType = PageType.RicercaViaggio,
                             SistemType = typeof(RicercaViaggioPage),
                             Row = 0, Column = 0,
@@ -106,7 +107,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf02c",
+                            IconImage = IconConstants.Login,
                             PageType = PageType.Login,
                             SistemType = typeof(LoginPage),
                             Row = 0, Column = 1,
@@ -117,7 +118,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf2be",
+                            IconImage = IconConstants.User,
                             PageType = PageType.AreaUtente,
                             SistemType = typeof(AreaUtentePage),
                             Row = 1, Column = 0,
@@ -128,7 +129,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf086",
+                            IconImage = IconConstants.Info,
                             PageType = PageType.Info,
                             SistemType = typeof(InfoPage),
                             Row = 1, Column = 1,
@@ -143,7 +144,7 @@ namespace RennoRo.Utility
                     default:
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf145",
+                            IconImage = IconConstants.Ticket,
                             PageType = PageType.RicercaViaggio,
                             SistemType = typeof(RicercaViaggioPage),
                             Row = 0, Column = 0,
@@ -154,7 +155,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf02c",
+                            IconImage = IconConstants.Login,
                             PageType = PageType.Login,
                             SistemType = typeof(LoginPage),
                             Row = 0, Column = 1,
@@ -165,7 +166,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\uf2be",
+                            IconImage = IconConstants.User,
                             PageType = PageType.AreaUtente,
                             SistemType = typeof(AreaUtentePage),
                             Row = 1, Column = 0,
@@ -176,7 +177,7 @@ namespace RennoRo.Utility
 
                         ListaPulsantiBenvenuto.Add(new RennoRo.Models.PulsanteBenvenuto
                         {
-                            IconImage = "\ue80c",
+                            IconImage = IconConstants.Location,
                             PageType = PageType.Biglietterie,
                             SistemType = typeof(RicercaBiglietteriaPage),
                             Row = 1, Column = 1,
@@ -205,65 +206,65 @@ namespace RennoRo.Utility
             // comes before Contatti.
             if (VariabiliGlobali.azienda.ToLower() == "dimaiomobile")
             {
-                listaVoci.Add(new HomeMenuItem { Ordine = 1, Title = "Area Utente", PageType = PageType.AreaUtente, Icon = "\uf2be" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 2, Title = "Home", PageType = PageType.Benvenuto, Icon = "\ue800" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = "\ue801" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = "\ue802" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = "\ue803" });
+                listaVoci.Add(new HomeMenuItem { Ordine = 1, Title = "Area Utente", PageType = PageType.AreaUtente, Icon = IconConstants.User });
+                listaVoci.Add(new HomeMenuItem { Ordine = 2, Title = "Home", PageType = PageType.Benvenuto, Icon = IconConstants.Home });
+                listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = IconConstants.Impostazioni });
+                listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = IconConstants.Cerca });
+                listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = IconConstants.Carrello });
                 // Promozioni, News and Orari appear only when their flags in ConfigurazioneApp are
                 // set.
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisiblePromozioni)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 7, Title = "Promozioni", PageType = PageType.Promozioni, Icon = "\uf295" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 7, Title = "Promozioni", PageType = PageType.Promozioni, Icon = IconConstants.Percentuale });
                 }
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleNews)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 8, Title = "News", PageType = PageType.News, Icon = "\uf1ea" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 8, Title = "News", PageType = PageType.News, Icon = IconConstants.News });
                 }
-                listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Contatti", PageType = PageType.Info, Icon = "\uf086" });
+                listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Contatti", PageType = PageType.Info, Icon = IconConstants.Info });
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleOrari)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Orari", PageType = PageType.Orari, Icon = "\ue80d" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Orari", PageType = PageType.Orari, Icon = IconConstants.Orario });
                 }
             }
             else
             {
-                listaVoci.Add(new HomeMenuItem { Ordine = 1, Title = "Area Utente", PageType = PageType.AreaUtente, Icon = "\uf2be" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 2, Title = "Home", PageType = PageType.Benvenuto, Icon = "\ue800" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = "\ue801" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = "\ue802" });
+                listaVoci.Add(new HomeMenuItem { Ordine = 1, Title = "Area Utente", PageType = PageType.AreaUtente, Icon = IconConstants.User });
+                listaVoci.Add(new HomeMenuItem { Ordine = 2, Title = "Home", PageType = PageType.Benvenuto, Icon = IconConstants.Home });
+                listaVoci.Add(new HomeMenuItem { Ordine = 3, Title = "Impostazioni", PageType = PageType.Impostazioni, Icon = IconConstants.Impostazioni });
+                listaVoci.Add(new HomeMenuItem { Ordine = 4, Title = "Ricerca Viaggio", PageType = PageType.RicercaViaggio, Icon = IconConstants.Cerca });
                 // Carnet Viaggi, Biglietti urbani, Promozioni, Biglietterie, Orari and News depend on their flags.
                 // Segnalazioni and Contatti are always added.
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleCarnetViaggi)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 5, Title = "Carnet Viaggi", PageType = PageType.CarnetViaggi, Icon = "\uf145" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 5, Title = "Carnet Viaggi", PageType = PageType.CarnetViaggi, Icon = IconConstants.Ticket });
                 }
-                listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = "\ue803" });
+                listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Carrello", PageType = PageType.Carrello, Icon = IconConstants.Carrello });
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleAcquistoUrbano)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Biglietti urbani", PageType = PageType.AcquistoUrbano, Icon = "\ue805" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 6, Title = "Biglietti urbani", PageType = PageType.AcquistoUrbano, Icon = IconConstants.Ticket1 });
                 }
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisiblePromozioni)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 7, Title = "Promozioni", PageType = PageType.Promozioni, Icon = "\uf295" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 7, Title = "Promozioni", PageType = PageType.Promozioni, Icon = IconConstants.Percentuale });
                 }
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleBiglietterie)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 8, Title = "Biglietterie", PageType = PageType.Biglietterie, Icon = "\ue80c" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 8, Title = "Biglietterie", PageType = PageType.Biglietterie, Icon = IconConstants.Location });
                 }
-                listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Segnalazioni", PageType = PageType.Segnalazioni, Icon = "\ue816" });
-                listaVoci.Add(new HomeMenuItem { Ordine = 10, Title = "Contatti", PageType = PageType.Info, Icon = "\uf086" });
+                listaVoci.Add(new HomeMenuItem { Ordine = 9, Title = "Segnalazioni", PageType = PageType.Segnalazioni, Icon = IconConstants.Commento });
+                listaVoci.Add(new HomeMenuItem { Ordine = 10, Title = "Contatti", PageType = PageType.Info, Icon = IconConstants.Info });
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleOrari)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 11, Title = "Orari", PageType = PageType.Orari, Icon = "\ue80d" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 11, Title = "Orari", PageType = PageType.Orari, Icon = IconConstants.Orario });
                 }
                 if (VariabiliGlobali.ConfigurazioneApp.IsVisibleNews)
                 {
-                    listaVoci.Add(new HomeMenuItem { Ordine = 12, Title = "News", PageType = PageType.News, Icon = "\uf1ea" });
+                    listaVoci.Add(new HomeMenuItem { Ordine = 12, Title = "News", PageType = PageType.News, Icon = IconConstants.News });
                 }
             }
             // Every operator gets Esci, with Ordine 98, after its own items.
-            listaVoci.Add(new HomeMenuItem { Ordine = 98, Title = "Esci", PageType = PageType.Esci, Icon = "\uf02d" });
+            listaVoci.Add(new HomeMenuItem { Ordine = 98, Title = "Esci", PageType = PageType.Esci, Icon = IconConstants.Logout });
             // On Windows only, a further entry with an empty title and no icon follows, also
             // mapped to Esci, with Ordine 99.
             if (Device.RuntimePlatform.ToLower() == "windows")
