@@ -694,8 +694,7 @@ namespace RennoRo.View
                     // Ordering first makes the result the nearest later date.
                     var primaData = ViewModel.ListaDatePrenotabiliAndata.OrderBy(d => d).Where(d => d > ViewModel.CorsaAndata.DataViaggio).FirstOrDefault();
 
-                    var df = primaData;
-                    if (df != DateTime.MinValue)
+                    if (primaData != DateTime.MinValue)
                     {
 
 
@@ -711,10 +710,9 @@ namespace RennoRo.View
                 else if (TipoViaggioDaScegliere == TipoViaggio.Ritorno)
                 {
                     var primaData = ViewModel.ListaDatePrenotabiliRitorno.OrderBy(d => d).Where(d => d > ViewModel.CorsaRitorno.DataViaggio).FirstOrDefault();
-                    var df = primaData;
                     // A later date beyond MaxDataRitorno counts as unavailable, so the return leg
                     // never moves past the allowed maximum and the same notice appears.
-                    if (df != DateTime.MinValue  && primaData <= ViewModel.MaxDataRitorno)
+                    if (primaData != DateTime.MinValue  && primaData <= ViewModel.MaxDataRitorno)
                     {
 
 
