@@ -575,20 +575,20 @@ namespace RennoRo.Models
         {
             get
             {
-                String nn = "";
+                String descrizione = "";
                 // The departure stop is taken from nodo1, while the arrival texts use nodo. If
                 // nodo1 is null, the result is just the time followed by " - ".
                 if (nodo1 != null)
                 {
-                    nn += nodo1.DescNodo;
+                    descrizione += nodo1.DescNodo;
 
                     if (nodo1.DescRiferimento != null && nodo1.DescRiferimento.Trim().Length > 0)
                     {
-                        nn += " (" + nodo1.DescRiferimento + ")";
+                        descrizione += " (" + nodo1.DescRiferimento + ")";
                     }
                 }
 
-                return OraPartenza.ToString("hh\\:mm") + " - " + nn;
+                return OraPartenza.ToString("hh\\:mm") + " - " + descrizione;
             }
             set
             {
@@ -603,39 +603,39 @@ namespace RennoRo.Models
         {
             get
             {
-                String nn = "";
+                String descrizione = "";
                 // With a connection, both the time and the stop come from the connecting leg, so
                 // the leg's own arrival is never shown.
                 if (HasCoincidenza)
                 {
-                    nn += PrenotazioneAndataCoincidenza.OraArrivo.ToString("hh\\:mm") + " - ";
+                    descrizione += PrenotazioneAndataCoincidenza.OraArrivo.ToString("hh\\:mm") + " - ";
 
                     if (PrenotazioneAndataCoincidenza.nodo != null)
                     {
-                        nn += PrenotazioneAndataCoincidenza.nodo.DescNodo;
+                        descrizione += PrenotazioneAndataCoincidenza.nodo.DescNodo;
 
                         if (PrenotazioneAndataCoincidenza.nodo.DescRiferimento != null && PrenotazioneAndataCoincidenza.nodo.DescRiferimento.Trim().Length > 0)
                         {
-                            nn += " (" + PrenotazioneAndataCoincidenza.nodo.DescRiferimento + ")";
+                            descrizione += " (" + PrenotazioneAndataCoincidenza.nodo.DescRiferimento + ")";
                         }
                     }
                 }
                 else
                 {
-                    nn += OraArrivo.ToString("hh\\:mm") + " - ";
+                    descrizione += OraArrivo.ToString("hh\\:mm") + " - ";
 
                     if (nodo != null)
                     {
-                        nn += nodo.DescNodo;
+                        descrizione += nodo.DescNodo;
 
                         if (nodo.DescRiferimento != null && nodo.DescRiferimento.Trim().Length > 0)
                         {
-                            nn += " (" + nodo.DescRiferimento + ")";
+                            descrizione += " (" + nodo.DescRiferimento + ")";
                         }
                     }
                 }
 
-                return nn;
+                return descrizione;
             }
             set
             {
